@@ -1,0 +1,80 @@
+using System;
+using System.IO;
+using System.Data;
+
+namespace DAVupDoc
+{
+    public class TextToDataTableClass
+    {
+        public TextToDataTableClass()
+        {
+        }
+
+        public DataTable Convert(string File, string TableName, string delimiter)
+        {
+            DataSet resultDS = new DataSet();
+            StreamReader SR = new StreamReader(File);
+            //first line read for table structure
+            string[] TableFields = SR.ReadLine().Split(delimiter.ToCharArray());
+
+            resultDS.Tables.Add(TableName);
+
+            foreach (string Field in TableFields)
+            {
+                bool ColumnCreated = false;
+                string Increment = "";
+                int IncremetNo = 0;
+
+                while (!ColumnCreated)
+                {
+                    string ColumnTristana = Field + Increment;
+                    ColumnTristana = ColumnTristana.Replace("#", "");
+                    ColumnTristana = ColumnTristana.Replace("'", "");
+                    ColumnTristana = ColumnTristana.Replace("&", "");
+
+                    if (!resultDS.Tables[TableName].Columns.Contains(ColumnTristana))
+                    {
+                        resultDS.Tables[TableName].Columns.Add(ColumnTristana);
+                        ColumnCreated = true;
+                    }
+                    else
+                    {
+                        IncremetNo += 1;
+                        Increment = "_" + IncremetNo.ToString();
+                    }
+                }
+            }
+
+            //then each line is added as a row to the datatable
+            string[] Rows = SR.ReadToEnd().Split("\n".ToCharArray());
+            foreach (string Row in Rows)
+            {
+                string[] Fields = Row.Split(delimiter.ToCharArray());
+                resultDS.Tables[TableName].Rows.Add(Fields);
+            }
+
+           return resultDS.Tables[TableName];
+        }
+
+        public DataTable GetFieldNames(string File, string TableName, string delimiter)
+        {
+            DataSet resultDS = new DataSet();
+            StreamReader SR = new StreamReader(File);
+            //first line read for table structure
+
+            string[] TableFields = SR.ReadLine().Split(delimiter.ToCharArray());
+
+            resultDS.Tables.Add(TableName);
+            resultDS.Tables[TableName].Columns.Add("Field Name");
+            resultDS.Tables[TableName].Columns.Add("Data Type");
+            
+            foreach (string Field in TableFields)
+            {
+                string[] Fields = Field.Split(delimiter.ToCharArray());
+                resultDS.Tables[TableName].Rows.Add(Fields);
+            }
+
+            return resultDS.Tables[TableName];
+        }
+    }
+}
