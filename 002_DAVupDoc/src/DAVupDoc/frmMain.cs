@@ -138,7 +138,7 @@ namespace DAVupDoc
                 Directory.CreateDirectory(appDataPath);
             }
 
-            strDatabaseFile = Path.Combine(appDataPath, "DavUpDoc.mdb");
+            strDatabaseFile = Path.Combine(appDataPath, "DAVupDoc.mdb");
             if (!File.Exists(strDatabaseFile))
             {
                 String path = Path.Combine(Application.StartupPath,"DAVupDoc.mdb");
@@ -668,7 +668,7 @@ namespace DAVupDoc
 			if (!temp.Equals(""))
 			{
 				txtTemplateFile.Text = temp;
-				Directory.SetCurrentDirectory(temp.Substring(0, temp.LastIndexOf("\\")));
+				Directory.SetCurrentDirectory(temp.Substring(0, temp.LastIndexOf(Path.DirectorySeparatorChar)));
 				f = new frmTemplate(txtTemplateFile.Text);
                 strFileNameProperty = f.FilenameProperty;
                 iFileNamePropertyIndex = f.FilenamePropertyIndex;
@@ -709,8 +709,8 @@ namespace DAVupDoc
 			if (!temp.Equals(""))
 			{
 				txtDataFile.Text = temp;
-				txtLoadPath.Text = temp.Substring(0,temp.LastIndexOf("\\"));
-				Directory.SetCurrentDirectory(temp.Substring(0, temp.LastIndexOf("\\")));
+				txtLoadPath.Text = temp.Substring(0,temp.LastIndexOf(Path.DirectorySeparatorChar));
+				Directory.SetCurrentDirectory(temp.Substring(0, temp.LastIndexOf(Path.DirectorySeparatorChar)));
 			}
 		}
 		private String GetDataFileName(String dTitle, bool bChkFileExists)
@@ -1091,7 +1091,7 @@ namespace DAVupDoc
 			cmd.Parameters.Add(param1);
 			
 			f = new frmTemplate(txtTemplateFile.Text);
-			strTempDirectory = f.pTempDir + "\\DAVupDocTemp";
+			strTempDirectory = Path.Combine(f.pTempDir, "DAVupDocTemp");
 			if (!Directory.Exists(strTempDirectory))
 			{
 				Directory.CreateDirectory(strTempDirectory);
@@ -1360,10 +1360,10 @@ namespace DAVupDoc
 			// The index prefix keeps script names unique when two source paths share a file name.
 			// Example: index 3 and C:\in\a.pdf gives <temp>\3_a.pdf.dsx.
 			return strTempDirectory 
-				+ "\\" 
+				+ Path.DirectorySeparatorChar
 				+ ndx 
 				+ "_" 
-				+ fpath.Substring(fpath.LastIndexOf("\\")+1) 
+				+ fpath.Substring(fpath.LastIndexOf(Path.DirectorySeparatorChar)+1) 
 				+ ".dsx";
 		}
 		private void GenerateDSX(OdbcConnection con, OdbcCommand cmd)
@@ -1628,7 +1628,7 @@ namespace DAVupDoc
             // The timestamp, down to milliseconds, keeps XML and zip names distinct between runs.
             // Example: data.csv at 3-5-2021 14:07:09.12 gives data_3-5-2021-14-7-9-12.
             String tempXmlFile = Path.GetFileNameWithoutExtension(txtDataFile.Text) + "_" + fatTimestamp;
-            String tempXmlFileFullPath = strTempDirectory + "\\" + tempXmlFile + ".xml";
+            String tempXmlFileFullPath = strTempDirectory + Path.DirectorySeparatorChar + tempXmlFile + ".xml";
             String zipFile = tempXmlFile + ".zip";
             // The temp directory is wiped before each package so the zip contains only this run's
             // XML and document copies. The short sleep gives the deletion time to finish before
@@ -1718,16 +1718,16 @@ namespace DAVupDoc
             {
                 // The zip is first built with a .tmp suffix and renamed only inside the target
                 // folder. This way the intake service never sees a partly written .zip.
-                CFProcess testZip = new CFProcess(strTempDirectory, strTempDirectory + "\\" + zipFile + ".tmp", "*.*", true);
-                if (File.Exists(sContentIntakeTargetDirectory + "\\" + zipFile))
+                CFProcess testZip = new CFProcess(strTempDirectory, strTempDirectory + Path.DirectorySeparatorChar + zipFile + ".tmp", "*.*", true);
+                if (File.Exists(sContentIntakeTargetDirectory + Path.DirectorySeparatorChar + zipFile))
                 {
-                    File.Delete(sContentIntakeTargetDirectory + "\\" + zipFile);
+                    File.Delete(sContentIntakeTargetDirectory + Path.DirectorySeparatorChar + zipFile);
                 }
-                if (File.Exists(strTempDirectory + "\\" + zipFile + ".tmp"))
+                if (File.Exists(strTempDirectory + Path.DirectorySeparatorChar + zipFile + ".tmp"))
                 {
-                    File.Move(strTempDirectory + "\\" + zipFile + ".tmp", sContentIntakeTargetDirectory + "\\" + zipFile + ".tmp");
-                    File.Move(sContentIntakeTargetDirectory + "\\" + zipFile + ".tmp", sContentIntakeTargetDirectory + "\\" + zipFile);
-                    WriteLogMessage("Wrote " + sContentIntakeTargetDirectory + "\\" + zipFile + "\r\n", false);
+                    File.Move(strTempDirectory + Path.DirectorySeparatorChar + zipFile + ".tmp", sContentIntakeTargetDirectory + Path.DirectorySeparatorChar + zipFile + ".tmp");
+                    File.Move(sContentIntakeTargetDirectory + Path.DirectorySeparatorChar + zipFile + ".tmp", sContentIntakeTargetDirectory + Path.DirectorySeparatorChar + zipFile);
+                    WriteLogMessage("Wrote " + sContentIntakeTargetDirectory + Path.DirectorySeparatorChar + zipFile + "\r\n", false);
                 }
                 // Clean up    
                 foreach (String file in Directory.EnumerateFiles(strTempDirectory))
@@ -1749,7 +1749,7 @@ namespace DAVupDoc
             }
 			Process p = new Process();
 			p.StartInfo.WindowStyle= ProcessWindowStyle.Minimized;
-			p.StartInfo.WorkingDirectory = txtDataFile.Text.Substring(0, txtDataFile.Text.LastIndexOf("\\"));
+			p.StartInfo.WorkingDirectory = txtDataFile.Text.Substring(0, txtDataFile.Text.LastIndexOf(Path.DirectorySeparatorChar));
             p.StartInfo.FileName = strDSAXESSLOADER;
 			p.StartInfo.Arguments = "\"" + dsxFile + "\"";
 			p.StartInfo.CreateNoWindow = true;
@@ -2856,17 +2856,17 @@ namespace DAVupDoc
 			}
 			
 			// Check for UNC path
-			if (fn.Trim().Substring(0,2).Equals("\\\\"))
+			if (fn.Trim().Substring(0,2).Equals(Path.DirectorySeparatorChar.ToString() + Path.DirectorySeparatorChar))
 			{
 				retValue = fn.Trim();
 			}
-			else if (fn.Trim().Substring(0,1).Equals("\\"))
+			else if (fn.Trim().Substring(0,1).Equals(Path.DirectorySeparatorChar.ToString()))
 			{
 				retValue = txtLoadPath.Text + fn;
 			}
 			else
 			{
-				retValue = txtLoadPath.Text + "\\" + fn;
+				retValue = txtLoadPath.Text + Path.DirectorySeparatorChar + fn;
 			}
 			return retValue;
 		}
@@ -2917,7 +2917,7 @@ namespace DAVupDoc
 							// directory.
 							if (! newLoadFileName.Trim().Substring(1,1).Equals(":"))
 							{
-								newLoadFileName=newLoadFileName.Substring(newLoadFileName.LastIndexOf("\\")+1);
+								newLoadFileName=newLoadFileName.Substring(newLoadFileName.LastIndexOf(Path.DirectorySeparatorChar)+1);
 							}
 							cmdLine.Append(" \"");
 							cmdLine.Append(field);
@@ -2976,13 +2976,13 @@ namespace DAVupDoc
 			if (! loadFileName.Equals(newLoadFileName))
 			{
                 newLoadFileName = CleanupFileName(newLoadFileName,ext);
-                File.Copy(loadFileDir + "\\" + loadFileName, strTempDirectory + "\\" + newLoadFileName, true);
-                cmbFilesLoad.Items[ndx] = strTempDirectory + "\\" + newLoadFileName;
+                File.Copy(loadFileDir + Path.DirectorySeparatorChar + loadFileName, strTempDirectory + Path.DirectorySeparatorChar + newLoadFileName, true);
+                cmbFilesLoad.Items[ndx] = strTempDirectory + Path.DirectorySeparatorChar + newLoadFileName;
 			}
 			else
 			{
-				File.Copy(loadFileDir + "\\" + loadFileName, strTempDirectory + "\\" + loadFileName, true);
-                cmbFilesLoad.Items[ndx] = strTempDirectory + "\\" + loadFileName;
+				File.Copy(loadFileDir + Path.DirectorySeparatorChar + loadFileName, strTempDirectory + Path.DirectorySeparatorChar + loadFileName, true);
+                cmbFilesLoad.Items[ndx] = strTempDirectory + Path.DirectorySeparatorChar + loadFileName;
 			}
 
 			try
@@ -3026,7 +3026,7 @@ namespace DAVupDoc
             sw.WriteLine(":LogInfo");
             // The log is named after the uploaded file name. ProcessDSX removes it through
             // cmbFilesLoad plus ".log".
-            sw.WriteLine("writelog \"" + strTempDirectory + "\\" + newLoadFileName + ".log\"");
+            sw.WriteLine("writelog \"" + strTempDirectory + Path.DirectorySeparatorChar + newLoadFileName + ".log\"");
             sw.WriteLine("logout");
             sw.WriteLine("exit");
 		}
@@ -3040,8 +3040,8 @@ namespace DAVupDoc
             mc.CommandType = CommandType.Text;
             
             String sFullPathNameToLoadFile = GetFullPathNameToLoadFile(fn);
-            fileDir = sFullPathNameToLoadFile.Substring(0, sFullPathNameToLoadFile.LastIndexOf("\\"));
-            fileName = sFullPathNameToLoadFile.Substring(sFullPathNameToLoadFile.LastIndexOf("\\") + 1);
+            fileDir = sFullPathNameToLoadFile.Substring(0, sFullPathNameToLoadFile.LastIndexOf(Path.DirectorySeparatorChar));
+            fileName = sFullPathNameToLoadFile.Substring(sFullPathNameToLoadFile.LastIndexOf(Path.DirectorySeparatorChar) + 1);
 
 
             newLoadFileName = fileName;
@@ -3156,16 +3156,16 @@ namespace DAVupDoc
             if (!fileName.Equals(newLoadFileName))
             {
                 newLoadFileName = CleanupFileName(newLoadFileName, ext);
-                loadFileName = strTempDirectory + "\\" + newLoadFileName;
-                File.Copy(fileDir + "\\" + fileName, loadFileName, true);
+                loadFileName = strTempDirectory + Path.DirectorySeparatorChar + newLoadFileName;
+                File.Copy(fileDir + Path.DirectorySeparatorChar + fileName, loadFileName, true);
                 cmbFilesLoad.Items[ndx] = loadFileName;
                 fileName = newLoadFileName;
                 
             }
             else
             {
-                loadFileName = strTempDirectory + "\\" + fileName;
-                File.Copy(fileDir + "\\" + fileName, loadFileName, true);
+                loadFileName = strTempDirectory + Path.DirectorySeparatorChar + fileName;
+                File.Copy(fileDir + Path.DirectorySeparatorChar + fileName, loadFileName, true);
                 cmbFilesLoad.Items[ndx] = loadFileName;
             }
 
@@ -3236,9 +3236,9 @@ namespace DAVupDoc
 
         private void CreateLogDirectory()
         {
-            String value = txtDataFile.Text.Substring(0, txtDataFile.Text.LastIndexOf("\\"));
+            String value = txtDataFile.Text.Substring(0, txtDataFile.Text.LastIndexOf(Path.DirectorySeparatorChar));
             Directory.SetCurrentDirectory(value.ToString());
-            if (!Directory.Exists(".\\logs"))
+            if (!Directory.Exists("logs"))
             {
                 SetStatusMessage("Creating logs directory...");
                 System.IO.Directory.CreateDirectory("logs");
@@ -3246,13 +3246,13 @@ namespace DAVupDoc
         }
         private void CreateLogDirectory2(String logPath)
         {
-            String value = logPath.Substring(0, logPath.LastIndexOf("\\"));
+            String value = logPath.Substring(0, logPath.LastIndexOf(Path.DirectorySeparatorChar));
             if (!Directory.Exists(value))
             {
                 Directory.CreateDirectory(value);
             }
             Directory.SetCurrentDirectory(value.ToString());
-            if (!Directory.Exists(".\\logs"))
+            if (!Directory.Exists("logs"))
             {
                 SetStatusMessage("Creating logs directory...");
                 System.IO.Directory.CreateDirectory("logs");
@@ -3474,9 +3474,9 @@ namespace DAVupDoc
 			sLogFile = txtDataFile.Text.Trim() + ".log";
 			// The log goes into a logs folder beside the data file. Example: C:\d\x.csv gives
 			// C:\d\logs\x.csv.log.
-			sLogFile = sLogFile.Substring(0, sLogFile.LastIndexOf("\\")) 
-				+ "\\logs"
-				+ sLogFile.Substring(sLogFile.LastIndexOf("\\"));
+			sLogFile = sLogFile.Substring(0, sLogFile.LastIndexOf(Path.DirectorySeparatorChar)) 
+				+ Path.DirectorySeparatorChar + "logs"
+				+ sLogFile.Substring(sLogFile.LastIndexOf(Path.DirectorySeparatorChar));
 			CreateLogDirectory2(sLogFile);
 			
 			f = new frmTemplate(txtTemplateFile.Text);
@@ -3561,9 +3561,9 @@ namespace DAVupDoc
                         
 			
 			sLogFile = txtDataFile.Text.Trim() + ".log";
-			sLogFile = sLogFile.Substring(0, sLogFile.LastIndexOf("\\")) 
-				+ "\\logs"
-				+ sLogFile.Substring(sLogFile.LastIndexOf("\\"));
+			sLogFile = sLogFile.Substring(0, sLogFile.LastIndexOf(Path.DirectorySeparatorChar)) 
+				+ Path.DirectorySeparatorChar + "logs"
+				+ sLogFile.Substring(sLogFile.LastIndexOf(Path.DirectorySeparatorChar));
 			CreateLogDirectory2(sLogFile);
 			
 			openLogFile();
@@ -3697,9 +3697,9 @@ namespace DAVupDoc
 
 
             sLogFile = txtDataFile.Text.Trim() + ".log";
-            sLogFile = sLogFile.Substring(0, sLogFile.LastIndexOf("\\"))
-                + "\\logs"
-                + sLogFile.Substring(sLogFile.LastIndexOf("\\"));
+            sLogFile = sLogFile.Substring(0, sLogFile.LastIndexOf(Path.DirectorySeparatorChar))
+                + Path.DirectorySeparatorChar + "logs"
+                + sLogFile.Substring(sLogFile.LastIndexOf(Path.DirectorySeparatorChar));
             CreateLogDirectory2(sLogFile);
 
             openLogFile();
