@@ -4233,7 +4233,7 @@ namespace DAVupDoc
                     }
 					if (bMkdir1 && !sFileBy1.Trim().Equals("")) 
 					{
-						if (bSubCollections) 
+						if (bSubCollections && sSubCollectionNode != null)
                         {
 							sw.WriteLine("cd " + sSubCollectionNode.ToString());
                         }
