@@ -1,0 +1,65 @@
+using System;
+using System.Data.Odbc;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+public class BatchTests
+{
+    [Fact]
+    public void GenerateWritesAScriptPerDocumentWithItsPropertiesAndLogsBadRows()
+    {
+        var set = new LoadSet(
+            "a.txt,\"Report, annual\",\"Ann \"\"Q\"\" Lee\",Finance,2020\r\n" +
+            "b.txt,Memo,Bob,Sales\r\n" +
+            "c.txt,Note,Cy,Sales,2022,extra\r\n", t =>
+        {
+            t.pExpirationYears = "2";
+            t.pDeletionYears = "3";
+            t.pDeleteProperty = "delete_date";
+            t.pCIM_MaxVersions = 4;
+            t.pUseCustomObject = true;
+            t.pCustomObject = "Report";
+        });
+        var f = set.MainWindow();
+        f.chkDeleteTempFiles.Checked = false;
+        f.chkCreateHierarchy.Checked = true;
+        f.ValidateData2();
+        Assert.False(f.errorsFound);
+
+        // The staged hierarchy: a column level, a quoted literal level and a second column level.
+        string db = Fixture.Field<string>(f, "strDatabaseFile");
+        using (var con = new OdbcConnection("Driver={Microsoft Access Driver (*.mdb)};Dbq=" + db))
+        {
+            con.Open();
+            var cmd = new OdbcCommand("select FileBy1, FileBy2, FileBy3 from Hierarchy where FileName='a.txt'", con);
+            using (OdbcDataReader r = cmd.ExecuteReader())
+            {
+                Assert.True(r.Read());
+                Assert.Equal(new[] { "Finance", "Archive", "2020" }, new[] { r.GetString(0), r.GetString(1), r.GetString(2) });
+            }
+        }
+
+        f.GenerateData2();
+        string script = File.ReadAllText(Path.Combine(set.ScriptDir, "0_a.txt.dsx"));
+        Assert.Contains("setparam server " + set.Repository + Environment.NewLine, script);
+        Assert.Contains("login \"loader\" \"secret\"", script);
+        Assert.Contains("search \"title=Finance\" entity=Collection max_hits=1", script);
+        Assert.Contains("mkdir \"Archive\"", script);
+        Assert.Contains("put \"a.txt\" \"type=Report\"", script);
+        string setprops = script.Split('\n').Single(l => l.StartsWith("setprops"));
+        Assert.StartsWith("setprops \"Report-%DSHandle%\"", setprops);
+        Assert.Contains("\"title=Report, annual\"", setprops);
+        Assert.Contains("\"author=Ann \"\"Q\"\" Lee\"", setprops);
+        Assert.Contains("\"description=" + DateTime.Now.Year + "-Finance\"", setprops);
+        Assert.Contains("\"expiration_date=" + (DateTime.Now.Year + 2) + "-", setprops);
+        Assert.Contains("\"delete_date=" + (DateTime.Now.Year + 3) + "-", setprops);
+        Assert.Contains("\"max_versions=4\"", setprops);
+        Assert.True(File.Exists(Path.Combine(set.ScriptDir, "1_b.txt.dsx")));
+
+        string log = File.ReadAllText(Path.Combine(set.Dir, "logs", "data.csv.log"));
+        Assert.Contains("Line 3: Expecting 5 columns but found 4 columns. Missing columns assumed to be null.", log);
+        Assert.Contains("Line 4: Expecting 5 columns but found 6 columns. Extra columns ignored.", log);
+        Assert.Contains("ERROR: File does not exist:\r\n    c.txt", log);
+    }
+}

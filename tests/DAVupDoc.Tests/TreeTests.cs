@@ -1,0 +1,88 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using DAVupDoc;
+using DocuShareLib;
+using Xunit;
+
+public class TreeTests
+{
+    [Fact]
+    public void TreeModeCreatesTheMissingCollectionsThenGenerateNavigatesByHandles()
+    {
+        var set = new LoadSet();
+        var f = set.MainWindow();
+        f.chkUseTree.Checked = true;
+        f.chkCreateHierarchy.Checked = true;
+        f.chkLoad.Checked = true;
+        f.ValidateData();
+        Assert.False(f.errorsFound);
+
+        // The reloaded tree holds the collections the hierarchy script made.
+        var tree = Fixture.Field<DocuShareTree>(f, "dst");
+        TreeNode finance = tree.ds_getNodeByNodeTitle("Finance", true);
+        Assert.Equal("2020", tree.ds_getChildNodeByNodeTitle(tree.ds_getChildNodeByNodeTitle(finance, "Archive", true), "2020", true).Text);
+
+        f.chkDeleteTempFiles.Checked = false;
+        f.GenerateData();
+        string script = File.ReadAllText(Path.Combine(set.ScriptDir, "0_a.txt.dsx"));
+        Assert.Contains("cd \"" + finance.Tag + "\"", script);
+        string[] files = Repository.Objects(set.Repository, "File");
+        Assert.Equal(new[] { "Finance/Archive/2020", "Sales/Archive/2021" }, files.Select(h => Repository.PathOf(set.Repository, h)).OrderBy(p => p));
+    }
+
+    [Fact]
+    public void HierarchyValidatorFixesALevelTheServerLacksAndSavesIt()
+    {
+        // The server first gets Finance/Archive/2020 from a load of a.txt alone.
+        var set = new LoadSet("a.txt,Report,Ann,Finance,2020\r\n");
+        var first = set.MainWindow();
+        first.chkLoad.Checked = true;
+        first.chkCreateHierarchy.Checked = true;
+        first.ValidateData2();
+        first.GenerateData2();
+        File.AppendAllText(set.DataFile, "b.txt,Memo,Bob,Sales,2021\r\n");
+
+        var f = set.MainWindow();
+        f.chkUseTree.Checked = true;
+        f.chkLoad.Checked = true;
+        string[] failedCells = new string[2];
+        EventHandler drive = null;
+        drive = (s, e) =>
+        {
+            var hv = Application.OpenForms.OfType<frmHierarchyValidator>().FirstOrDefault();
+            if (hv == null || !hv.Visible)
+            {
+                return;
+            }
+            Application.Idle -= drive;
+            if (!Fixture.Field<bool>(hv, "bActivated"))
+            {
+                Fixture.Call(hv, "frmHierarchyValidator_Activated", hv, EventArgs.Empty);
+            }
+            var grid = Fixture.Field<DataGrid>(hv, "dataGrid1");
+            var tree = Fixture.Field<DocuShareTree>(hv, "dst");
+            Fixture.Call(hv, "button1_Click", hv, EventArgs.Empty);
+            failedCells[0] = grid.CurrentRowIndex + ":" + grid.CurrentCell.ColumnNumber;
+            tree.ds_SelectNode(tree.ds_getNodeByNodeTitle("Finance", true));
+            Fixture.Call(hv, "cmdApply_Click", hv, EventArgs.Empty);
+            failedCells[1] = grid.CurrentRowIndex + ":" + grid.CurrentCell.ColumnNumber;
+            tree.ds_SelectNode(tree.ds_getChildNodeByNodeTitle(tree.ds_getNodeByNodeTitle("Archive", true), "2020", true));
+            Fixture.Call(hv, "cmdApply_Click", hv, EventArgs.Empty);
+            Fixture.Call(hv, "cmdResize_Click", hv, EventArgs.Empty);
+            Fixture.Call(hv, "cmdSaveChanges_Click", hv, EventArgs.Empty);
+            hv.Close();
+        };
+        Application.Idle += drive;
+        f.ValidateData();
+        Application.Idle -= drive;
+
+        // b.txt failed first at its level 1 (Sales), then, with Finance applied, at its level 3 (2021).
+        Assert.Equal(new[] { "1:2", "1:4" }, failedCells);
+        f.GenerateData();
+        string[] files = Repository.Objects(set.Repository, "File");
+        Assert.Equal(3, files.Length);
+        Assert.All(files, h => Assert.Equal("Finance/Archive/2020", Repository.PathOf(set.Repository, h)));
+    }
+}
