@@ -623,6 +623,12 @@ namespace DAVupDoc
 			}
 			Process p = new Process();
 			p.StartInfo.FileName = file;
+			if (Environment.OSVersion.Platform == PlatformID.Unix)
+			{
+				// Mono's shell execute can't open a document here: the desktop's opener does.
+				p.StartInfo.FileName = "xdg-open";
+				p.StartInfo.Arguments = "\"" + file + "\"";
+			}
 			p.StartInfo.WindowStyle = ProcessWindowStyle.Normal;
 			try
 			{
