@@ -18,6 +18,7 @@ namespace DAVupDoc
         public System.Windows.Forms.TextBox txtKey;
 		public Axactivelock1884.AxActiveLock axActiveLock1;
 		private System.ComponentModel.Container components = null;
+		private bool bExiting = false;
 
 		public ActiveLockFrm()
 		{
@@ -225,8 +226,10 @@ namespace DAVupDoc
 		{
 			txtCode.Text = axActiveLock1.SoftwareCode;
 			int iRemaining = 15 - axActiveLock1.UsedDays;
-			if (iRemaining <= 0)
+			// Application.Exit closes this form, which raises Closing again: exit only once.
+			if (iRemaining <= 0 && !bExiting)
 			{
+				bExiting = true;
 				Application.Exit();
 			}
 		}
