@@ -46,6 +46,8 @@ public class BatchTests
         Assert.Contains("login \"loader\" \"secret\"", script);
         Assert.Contains("search \"title=Finance\" entity=Collection max_hits=1", script);
         Assert.Contains("mkdir \"Archive\"", script);
+        Assert.Contains("lcd \"" + set.Dir + "\"", script);
+        Assert.Contains("lcd \"" + set.ScriptDir + "\"", script);
         Assert.Contains("put \"a.txt\" \"type=Report\"", script);
         string setprops = script.Split('\n').Single(l => l.StartsWith("setprops"));
         Assert.StartsWith("setprops \"Report-%DSHandle%\"", setprops);
