@@ -1,7 +1,5 @@
 using System;
-using System.Collections;
 using System.Runtime.InteropServices;
-using System.Runtime.InteropServices.ComTypes;
 
 namespace DSServerMap {
     /// <summary>
@@ -11,15 +9,10 @@ namespace DSServerMap {
     [ComImport, Guid("EBCBF115-4D75-11D3-BF99-000086139E6F")]
     [InterfaceType(ComInterfaceType.InterfaceIsIDispatch), TypeLibType(TypeLibTypeFlags.FHidden | TypeLibTypeFlags.FDispatchable)]
     public interface _IServerEvents {
-        [DispId(1)]
         void Connect();
-        [DispId(2)]
         void ConnectComplete();
-        [DispId(3)]
         void Send(int a, int b);
-        [DispId(4)]
         void Receive(int a, int b);
-        [DispId(5)]
         void Close();
     }
 
