@@ -12,7 +12,8 @@ public class BatchTests
         var set = new LoadSet(
             "a.txt,\"Report, annual\",\"Ann \"\"Q\"\" Lee\",Finance,2020\r\n" +
             "b.txt,Memo,Bob,Sales\r\n" +
-            "c.txt,Note,Cy,Sales,2022,extra\r\n", t =>
+            "c.txt,Note,Cy,Sales,2022,extra\r\n" +
+            "sub/d.txt,Deep,Di,Sales,2023\r\n", t =>
         {
             t.pExpirationYears = "2";
             t.pDeletionYears = "3";
@@ -21,6 +22,8 @@ public class BatchTests
             t.pUseCustomObject = true;
             t.pCustomObject = "Report";
         });
+        Directory.CreateDirectory(Path.Combine(set.Dir, "sub"));
+        File.WriteAllText(Path.Combine(set.Dir, "sub", "d.txt"), "deep");
         var f = set.MainWindow();
         f.chkDeleteTempFiles.Checked = false;
         f.chkCreateHierarchy.Checked = true;
@@ -58,6 +61,9 @@ public class BatchTests
         Assert.Contains("\"delete_date=" + (DateTime.Now.Year + 3) + "-", setprops);
         Assert.Contains("\"max_versions=4\"", setprops);
         Assert.True(File.Exists(Path.Combine(set.ScriptDir, "1_b.txt.dsx")));
+        // A document in a folder below the load path: its script and copy go by its file name.
+        Assert.Contains("put \"d.txt\" \"type=Report\"", File.ReadAllText(Path.Combine(set.ScriptDir, "3_d.txt.dsx")));
+        Assert.Equal("deep", File.ReadAllText(Path.Combine(set.ScriptDir, "d.txt")));
 
         string log = File.ReadAllText(Path.Combine(set.Dir, "logs", "data.csv.log"));
         Assert.Contains("Line 3: Expecting 5 columns but found 4 columns. Missing columns assumed to be null.", log);
