@@ -4,13 +4,9 @@ set -euo pipefail
 cd "$(dirname "$0")"
 
 dotnet build DAVupDoc.sln -nologo -v quiet -clp:ErrorsOnly
-if [ -f stubs/AccessOdbc/build.sh ]; then
-	bash stubs/AccessOdbc/build.sh "$PWD/bin"
-fi
-if [ -f 002_DAVupDoc/src/DAVupDoc/DAVupDoc.sql ]; then
-	rm -f bin/DAVupDoc.mdb
-	sqlite3 bin/DAVupDoc.mdb < 002_DAVupDoc/src/DAVupDoc/DAVupDoc.sql
-fi
+bash stubs/AccessOdbc/build.sh "$PWD/bin"
+rm -f bin/DAVupDoc.mdb
+sqlite3 bin/DAVupDoc.mdb < 002_DAVupDoc/src/DAVupDoc/DAVupDoc.sql
 
 if [ "${1:-}" = "test" ]; then
 	# The tests get their own application data folder, so they neither see nor touch the user's.

@@ -44,29 +44,35 @@ namespace DSServerMapServer
             }
         }
 
+        // The sinks advised when an event fires; a handler may unadvise while it runs.
+        private List<_IServerEvents> Snapshot()
+        {
+            return new List<_IServerEvents>(sinks.Values);
+        }
+
         public void FireConnect()
         {
-            foreach (_IServerEvents sink in new List<_IServerEvents>(sinks.Values)) sink.Connect();
+            foreach (_IServerEvents sink in Snapshot()) sink.Connect();
         }
 
         public void FireConnectComplete()
         {
-            foreach (_IServerEvents sink in new List<_IServerEvents>(sinks.Values)) sink.ConnectComplete();
+            foreach (_IServerEvents sink in Snapshot()) sink.ConnectComplete();
         }
 
         public void FireSend(int a, int b)
         {
-            foreach (_IServerEvents sink in new List<_IServerEvents>(sinks.Values)) sink.Send(a, b);
+            foreach (_IServerEvents sink in Snapshot()) sink.Send(a, b);
         }
 
         public void FireReceive(int a, int b)
         {
-            foreach (_IServerEvents sink in new List<_IServerEvents>(sinks.Values)) sink.Receive(a, b);
+            foreach (_IServerEvents sink in Snapshot()) sink.Receive(a, b);
         }
 
         public void FireClose()
         {
-            foreach (_IServerEvents sink in new List<_IServerEvents>(sinks.Values)) sink.Close();
+            foreach (_IServerEvents sink in Snapshot()) sink.Close();
         }
 
         // The provider calls none of these.
