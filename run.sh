@@ -5,11 +5,11 @@
 #   ./run.sh DSServerMapExample
 # Build first with ./build.sh. Without a display the forms run under Xvfb.
 set -euo pipefail
-cd "$(dirname "$0")"
+here="$(cd "$(dirname "$0")" && pwd)"
 prog="${1:?usage: ./run.sh DAVupDoc|TestDataGrid|DSServerMapExample [arguments]}"
 shift
-export ODBCSYSINI="$PWD/bin"
+export ODBCSYSINI="$here/bin"
 if [ -z "${DISPLAY:-}" ] && [ "$prog" != "DSServerMapExample" ]; then
-	exec xvfb-run -a mono "bin/$prog.exe" "$@"
+	exec xvfb-run -a mono "$here/bin/$prog.exe" "$@"
 fi
-exec mono "bin/$prog.exe" "$@"
+exec mono "$here/bin/$prog.exe" "$@"
