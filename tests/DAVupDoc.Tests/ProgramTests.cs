@@ -71,6 +71,14 @@ public class ProgramTests
             Assert.Equal(new[] { "Source_Field", "Document_Field", "Include", "IsExpression", "ExpressionValue" }, map.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
             Assert.Equal(new object[] { "Year", "description", true, true, "{YEAR}-{Dept}" }, map.Rows[4].ItemArray);
             Assert.Equal(false, map.Rows[3]["Include"]);
+
+            // A number typed into a box and saved before the box is left.
+            Fixture.Field<NumericUpDown>(t, "nudExpirationYears").Controls.OfType<TextBox>().Single().Text = "3";
+            t.SaveTemplate(set.Template);
+        }
+        using (var t = new frmTemplate(set.Template))
+        {
+            Assert.Equal("3", t.pExpirationYears);
         }
     }
 

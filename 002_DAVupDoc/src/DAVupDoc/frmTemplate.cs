@@ -1104,7 +1104,7 @@ namespace DAVupDoc
 			this.Menu = this.mainMenu1;
 			this.Name = "frmTemplate";
 			this.ShowInTaskbar = false;
-			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
+			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
 			this.Text = "Template Editor";
 			this.Load += new System.EventHandler(this.frmTemplate_Load);
 			((System.ComponentModel.ISupportInitialize)(this.nudExpirationYears)).EndInit();
@@ -1359,7 +1359,7 @@ namespace DAVupDoc
 		/// <summary>The maximum number of versions kept; 0 for no limit.</summary>
 		public int pCIM_MaxVersions
 		{
-			get { return (int)nudCIMMaxVersions.Value; }
+			get { return NumberOf(nudCIMMaxVersions); }
 			set { SetNumber(nudCIMMaxVersions, value.ToString(CultureInfo.InvariantCulture)); }
 		}
 
@@ -1760,7 +1760,18 @@ namespace DAVupDoc
 
 		private static string NumberTextOf(System.Windows.Forms.NumericUpDown nud)
 		{
-			return ((int)nud.Value).ToString(CultureInfo.InvariantCulture);
+			return NumberOf(nud).ToString(CultureInfo.InvariantCulture);
+		}
+
+		/// <summary>The number the box shows: Mono takes typed text into Value only when the box is left.</summary>
+		private static int NumberOf(System.Windows.Forms.NumericUpDown nud)
+		{
+			decimal typed;
+			if (decimal.TryParse(nud.Text, NumberStyles.Number, CultureInfo.CurrentCulture, out typed))
+			{
+				SetNumber(nud, typed.ToString(CultureInfo.InvariantCulture));
+			}
+			return (int)nud.Value;
 		}
 
 		/// <summary>
