@@ -33,6 +33,34 @@ public class TreeTests
     }
 
     [Fact]
+    public void CreateCollectionsTakesARowWithAnEmptyFirstLevel()
+    {
+        var set = new LoadSet("e.txt,Echo note,Eve,,2023\r\nf.txt,Foxtrot list,Fay,Sales,2024\r\n", t =>
+        {
+            t.pFileBy2 = "Year";
+            t.pFileBy3 = "";
+        });
+        File.WriteAllText(Path.Combine(set.Dir, "e.txt"), "echo");
+        File.WriteAllText(Path.Combine(set.Dir, "f.txt"), "foxtrot");
+        // The server already holds a collection Sales.
+        Directory.CreateDirectory(set.Repository);
+        File.WriteAllText(Path.Combine(set.Repository, "Collection-1.properties"), "title=Collection-1\nparent=\n");
+        File.WriteAllText(Path.Combine(set.Repository, "Collection-2.properties"), "title=Sales\nparent=Collection-1\n");
+        var f = set.MainWindow();
+        f.chkUseTree.Checked = true;
+        f.chkCreateHierarchy.Checked = true;
+        f.chkLoad.Checked = true;
+        f.ValidateData();
+        Assert.False(f.errorsFound);
+        string made = Repository.Objects(set.Repository, "Collection").Single(h => Repository.Props(set.Repository, h)["title"] == "2024");
+        Assert.Equal("Sales", Repository.PathOf(set.Repository, made));
+
+        f.GenerateData();
+        string[] files = Repository.Objects(set.Repository, "File");
+        Assert.Equal(new[] { "", "Sales/2024" }, files.Select(h => Repository.PathOf(set.Repository, h)).OrderBy(p => p));
+    }
+
+    [Fact]
     public void HierarchyValidatorFixesALevelTheServerLacksAndSavesIt()
     {
         // The server first gets Finance/Archive/2020 from a load of a.txt alone.

@@ -3965,7 +3965,7 @@ namespace DAVupDoc
 				mc.CommandText = Q;
 				mc.ExecuteScalar().ToString();
         
-				if (sSubCollections.ToLower().Equals("true"))
+				if (sSubCollections.ToLower().Equals("true") && !sFileBy1.Equals(""))
 				{
 
                     String sSubCollection = sFileBy1.Substring(0, 1);
@@ -4097,9 +4097,6 @@ namespace DAVupDoc
 				while (dr.Read())
 				{
 					sFileBy1=dr.GetString(0);
-					// Substring(0,1) needs a non-empty level 1. A distinct hierarchy row with an
-					// empty first level would throw here.
-					SubCollection = sFileBy1.Substring(0,1);
 					sFileBy2 = dr.GetString(1);
 					sFileBy3 = dr.GetString(2);
 					sFileBy4 = dr.GetString(3);
@@ -4128,8 +4125,10 @@ namespace DAVupDoc
 					
 					// Once a level is missing, every deeper level is marked for mkdir, because
 					// children of a new collection cannot yet exist.
-					if (bSubCollections)
+					// An empty level 1 skips the subcollection step, as in the script for each file.
+					if (bSubCollections && !sFileBy1.Equals(""))
 					{
+						SubCollection = sFileBy1.Substring(0,1);
 						nSub=dst.ds_getNodeByNodeTitle(SubCollection,true);
 						if (nSub == null) 
 						{
