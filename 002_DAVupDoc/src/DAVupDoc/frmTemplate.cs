@@ -1360,7 +1360,7 @@ namespace DAVupDoc
 		public int pCIM_MaxVersions
 		{
 			get { return NumberOf(nudCIMMaxVersions); }
-			set { SetNumber(nudCIMMaxVersions, value.ToString(CultureInfo.InvariantCulture)); }
+			set { SetNumber(nudCIMMaxVersions, value); }
 		}
 
 		/// <summary>
@@ -1769,7 +1769,7 @@ namespace DAVupDoc
 			decimal typed;
 			if (decimal.TryParse(nud.Text, NumberStyles.Number, CultureInfo.CurrentCulture, out typed))
 			{
-				SetNumber(nud, typed.ToString(CultureInfo.InvariantCulture));
+				SetNumber(nud, typed);
 			}
 			return (int)nud.Value;
 		}
@@ -1785,6 +1785,12 @@ namespace DAVupDoc
 			{
 				d = 0;
 			}
+			SetNumber(nud, d);
+		}
+
+		/// <summary>Sets a number rounded to a whole one and kept within the control's range.</summary>
+		private static void SetNumber(System.Windows.Forms.NumericUpDown nud, decimal d)
+		{
 			d = Math.Round(d);
 			if (d < nud.Minimum)
 			{
