@@ -35,9 +35,9 @@ public class DataFileTests
     {
         string dir = Fixture.NewFolder();
         string csv = Path.Combine(dir, "a.csv");
-        File.WriteAllText(csv, "Id,\"Title, full\"\n1,\"One, two\"\n");
+        File.WriteAllText(csv, "Id,\"Title, full\"\n1,\"One, two\"\n2,Two,extra\n");
         string txt = Path.Combine(dir, "b.txt");
-        File.WriteAllText(txt, "Id\tTitle\n1\tOne, two");
+        File.WriteAllText(txt, "Id\tTitle\r\n1\tOne, two\r\n2\tTwo\textra\r\n");
 
         foreach (string file in new[] { csv, txt })
         {
@@ -48,7 +48,12 @@ public class DataFileTests
                 Assert.Equal("Id", fields.Rows[0]["Field Name"]);
                 Assert.Equal(file == csv ? "Title, full" : "Title", fields.Rows[1]["Field Name"]);
                 Assert.Equal(new object[] { "1", "One, two" }, data.Rows[0].ItemArray);
+                // A row longer than the header shows the header's columns; line ends end rows.
+                Assert.Equal(new object[] { "2", "Two" }, data.Rows[1].ItemArray);
+                Assert.Equal(2, data.Rows.Count);
             }
+            // The viewer leaves the file free for writing.
+            File.AppendAllText(file, "");
         }
     }
 

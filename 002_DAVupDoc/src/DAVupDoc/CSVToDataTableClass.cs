@@ -23,7 +23,7 @@ namespace DAVupDoc
             using (StreamReader SR = new StreamReader(File))
             {
                 //first line read for table structure
-                foreach (string Field in SplitFields(SR.ReadLine(), delimiter))
+                foreach (string Field in SplitFields(SR.ReadLine() ?? "", delimiter))
                 {
                     string ColumnName = Field.Replace("#", "").Replace("'", "").Replace("&", "");
                     string Unique = ColumnName;
@@ -34,13 +34,15 @@ namespace DAVupDoc
                     resultDS.Tables[TableName].Columns.Add(Unique);
                 }
 
-                //then each line is added as a row to the datatable
+                //then each line is added as a row to the datatable; fields beyond the header's are dropped
                 string Row;
                 while ((Row = SR.ReadLine()) != null)
                 {
                     if (Row.Length > 0)
                     {
-                        resultDS.Tables[TableName].Rows.Add(SplitFields(Row, delimiter));
+                        string[] Fields = SplitFields(Row, delimiter);
+                        Array.Resize(ref Fields, Math.Min(Fields.Length, resultDS.Tables[TableName].Columns.Count));
+                        resultDS.Tables[TableName].Rows.Add(Fields);
                     }
                 }
             }
@@ -55,7 +57,7 @@ namespace DAVupDoc
             resultDS.Tables[TableName].Columns.Add("Data Type");
             using (StreamReader SR = new StreamReader(File))
             {
-                foreach (string Field in SplitFields(SR.ReadLine(), delimiter))
+                foreach (string Field in SplitFields(SR.ReadLine() ?? "", delimiter))
                 {
                     resultDS.Tables[TableName].Rows.Add(new object[] { Field });
                 }

@@ -15,7 +15,7 @@ namespace DAVupDoc
             DataSet resultDS = new DataSet();
             StreamReader SR = new StreamReader(File);
             //first line read for table structure
-            string[] TableFields = SR.ReadLine().Split(delimiter.ToCharArray());
+            string[] TableFields = (SR.ReadLine() ?? "").Split(delimiter.ToCharArray());
 
             resultDS.Tables.Add(TableName);
 
@@ -45,11 +45,13 @@ namespace DAVupDoc
                 }
             }
 
-            //then each line is added as a row to the datatable
-            string[] Rows = SR.ReadToEnd().Split("\n".ToCharArray());
+            //then each line is added as a row to the datatable; fields beyond the header's are dropped
+            string[] Rows = SR.ReadToEnd().Split(new string[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
+            SR.Close();
             foreach (string Row in Rows)
             {
                 string[] Fields = Row.Split(delimiter.ToCharArray());
+                Array.Resize(ref Fields, Math.Min(Fields.Length, resultDS.Tables[TableName].Columns.Count));
                 resultDS.Tables[TableName].Rows.Add(Fields);
             }
 
@@ -62,7 +64,8 @@ namespace DAVupDoc
             StreamReader SR = new StreamReader(File);
             //first line read for table structure
 
-            string[] TableFields = SR.ReadLine().Split(delimiter.ToCharArray());
+            string[] TableFields = (SR.ReadLine() ?? "").Split(delimiter.ToCharArray());
+            SR.Close();
 
             resultDS.Tables.Add(TableName);
             resultDS.Tables[TableName].Columns.Add("Field Name");
