@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Windows.Forms;
 using Xunit;
 
 // The forms share one database and the process's current directory: no test runs beside another.
@@ -24,6 +25,30 @@ internal static class Fixture
     public static void Call(object owner, string name, params object[] args)
     {
         owner.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(owner, args);
+    }
+
+    /// <summary>Runs the code with each message box it shows closed at once; returns their captions.</summary>
+    public static System.Collections.Generic.List<string> ClosingMessageBoxes(Action run)
+    {
+        var captions = new System.Collections.Generic.List<string>();
+        EventHandler close = (s, e) =>
+        {
+            foreach (Form box in Application.OpenForms.Cast<Form>().Where(b => b.GetType().Name == "MessageBoxForm").ToArray())
+            {
+                captions.Add(box.Text);
+                box.Close();
+            }
+        };
+        Application.Idle += close;
+        try
+        {
+            run();
+        }
+        finally
+        {
+            Application.Idle -= close;
+        }
+        return captions;
     }
 }
 

@@ -23,6 +23,18 @@ public class TreeTests
         var tree = Fixture.Field<DocuShareTree>(f, "dst");
         TreeNode finance = tree.ds_getNodeByNodeTitle("Finance", true);
         Assert.Equal("2020", tree.ds_getChildNodeByNodeTitle(tree.ds_getChildNodeByNodeTitle(finance, "Archive", true), "2020", true).Text);
+        tree.ds_SelectNode(finance.FirstNode);
+        Assert.Equal("Archive", Repository.Props(set.Repository, "Collection-" + tree.ds_getSelectedNodeId())["title"]);
+        tree.ds_DeselectNode();
+        Assert.Equal(-1, tree.ds_getSelectedNodeId());
+        // The scripts that held the login are gone.
+        Assert.False(File.Exists(Path.Combine(Fixture.Field<string>(tree, "appDataPath"), "DocuShareTree.dsx")));
+        Assert.False(File.Exists(Path.Combine(Fixture.Field<string>(f, "appDataPath"), "CreateHierarchy.dsx")));
+        // A loader that lists nothing: the listing of this run is not shown again.
+        var stale = new DocuShareTree();
+        Assert.Equal(new[] { "DocuShareTree Error!" }, Fixture.ClosingMessageBoxes(() =>
+            stale.ds_InitializeTree("c", set.Repository, "", "", "/bin/true", 1, Path.Combine(set.Dir, "tree.txt"), "loader", "secret")));
+        Assert.Null(stale.ds_getNodeByNodeTitle("Finance", true));
 
         f.chkDeleteTempFiles.Checked = false;
         f.GenerateData();
@@ -46,12 +58,14 @@ public class TreeTests
         Directory.CreateDirectory(set.Repository);
         File.WriteAllText(Path.Combine(set.Repository, "Collection-1.properties"), "title=Collection-1\nparent=\n");
         File.WriteAllText(Path.Combine(set.Repository, "Collection-2.properties"), "title=Sales\nparent=Collection-1\n");
+        File.WriteAllText(Path.Combine(set.Repository, "Collection-3.properties"), "title=R=D\nparent=Collection-1\n");
         var f = set.MainWindow();
         f.chkUseTree.Checked = true;
         f.chkCreateHierarchy.Checked = true;
         f.chkLoad.Checked = true;
-        f.ValidateData();
+        Assert.Empty(Fixture.ClosingMessageBoxes(f.ValidateData));
         Assert.False(f.errorsFound);
+        Assert.NotNull(Fixture.Field<DocuShareTree>(f, "dst").ds_getNodeByNodeTitle("R=D", true));
         string made = Repository.Objects(set.Repository, "Collection").Single(h => Repository.Props(set.Repository, h)["title"] == "2024");
         Assert.Equal("Sales", Repository.PathOf(set.Repository, made));
 

@@ -4289,6 +4289,8 @@ namespace DAVupDoc
 				sw.WriteLine("exit");
 				sw.Close();
 				ExecuteDSX(tempDSXFile);
+				// The script holds the login in plain text.
+				File.Delete(tempDSXFile);
 			}
 			dr.Close();
 			dr=null;

@@ -292,9 +292,12 @@ namespace DocuShareLib
 			try 
 			{
 
-					// The script is rebuilt on every refresh from the current settings.
+					// The script is rebuilt on every refresh from the current settings, and the
+					// listing of an earlier refresh is removed so that only this download is shown.
 					if (File.Exists(strBatchFile))
 						File.Delete(strBatchFile);
+					if (File.Exists(strTreeFile))
+						File.Delete(strTreeFile);
 
 					System.IO.FileStream fsInput = new System.IO.FileStream(strBatchFile, System.IO.FileMode.Create, System.IO.FileAccess.Write, System.IO.FileShare.Read);
 					System.IO.StreamWriter orderFile = new System.IO.StreamWriter(fsInput);
@@ -317,7 +320,7 @@ namespace DocuShareLib
 					orderFile.WriteLine("setparam uploadclashprompt 1");
 
 					// User name and password are written as plain text into the script file in the
-					// application data folder.
+					// application data folder; the file is deleted once the loader has run.
 					orderFile.WriteLine("login " + ds_SingleLine(strUserName) + " " + ds_SingleLine(strPassword));
 
 					orderFile.WriteLine("echo on");
@@ -348,6 +351,7 @@ namespace DocuShareLib
 					proc.WaitForExit();
 					proc.Close();
 					proc.Dispose();
+					File.Delete(strBatchFile);
 			}
 			catch( System.Exception oErr )
 			{
@@ -360,15 +364,17 @@ namespace DocuShareLib
 			string s=null;
 			string[] sArrText = new string[20];
 			string[] sArrParent = new string[20];
+			System.IO.StreamReader sr = null;
+			System.IO.StreamWriter orderFile = null;
 
 			try
 			{
 
 				if (!File.Exists(strTreeFile)) return;
 				
-				System.IO.StreamReader sr = new System.IO.StreamReader(strTreeFile);
+				sr = new System.IO.StreamReader(strTreeFile);
 				System.IO.FileStream fsInput = new System.IO.FileStream(strOutFile, System.IO.FileMode.Create, System.IO.FileAccess.Write, System.IO.FileShare.Read);
-				System.IO.StreamWriter orderFile = new System.IO.StreamWriter(fsInput);
+				orderFile = new System.IO.StreamWriter(fsInput);
 				int j;
 
 				// The first line of the tree file is read and discarded before the loop, so the
@@ -425,6 +431,11 @@ namespace DocuShareLib
 			{
 				MessageBox.Show(oErr.Message);
 			}
+			finally
+			{
+				if (sr != null) sr.Close();
+				if (orderFile != null) orderFile.Close();
+			}
 		}
 
 		private void treeView1_AfterSelect(object sender, System.Windows.Forms.TreeViewEventArgs e)
@@ -444,17 +455,15 @@ namespace DocuShareLib
 		}
 		public int ds_getSelectedNodeId()
 		{
-			if ( treeView1.SelectedNode.Index == -1 )
+			if ( treeView1.SelectedNode == null || treeView1.SelectedNode.Index == -1 )
 			{
 				return -1;
 			}
 			
 			try
 			{
-				// This reads a root node at the selected node's index, not the selected node
-				// itself, and the tag starts with "c". The conversion therefore fails and -1 is
-				// returned.
-				return Convert.ToInt32(treeView1.Nodes[treeView1.SelectedNode.Index].Tag.ToString());
+				// The tag is the identifier with a leading "c".
+				return Convert.ToInt32(treeView1.SelectedNode.Tag.ToString().Substring(1));
 			}
 			catch (System.Exception)
 			{
@@ -502,9 +511,7 @@ namespace DocuShareLib
 			this.dsp_Username= sUsername;
 
 			this.ds_getTreeFileFromDocuShare();
-			// This checks the script file, which exists whenever it was written, not whether the
-			// download produced a listing.
-			if (!File.Exists(strBatchFile))
+			if (!File.Exists(strTreeFile))
 			{
 				MessageBox.Show(this, "Could not download tree from " + sUrl + ". Cannot show Docushare tree", "DocuShareTree Error!", MessageBoxButtons.OK, MessageBoxIcon.Error);
 				return;
@@ -522,6 +529,7 @@ namespace DocuShareLib
 
 		public void ds_LoadTree(string fn)
 		{
+			System.IO.FileStream fsInput = null;
 			try
 			{
 				// Sorting stays off while nodes are added and is switched on only after loading.
@@ -531,7 +539,7 @@ namespace DocuShareLib
 				string s;
 				string[] sArr;
 
-				System.IO.FileStream fsInput = new System.IO.FileStream(fn,
+				fsInput = new System.IO.FileStream(fn,
 					System.IO.FileMode.Open,
 					System.IO.FileAccess.Read,
 					System.IO.FileShare.Read);
@@ -540,9 +548,9 @@ namespace DocuShareLib
 				while (sr.Peek() != -1)
 				{
 					s = sr.ReadLine();
-					// An '=' anywhere in a line is treated as a column separator too, so a title
-					// containing '=' splits into extra columns and shifts the parent fields.
-					s=s.Replace('=', '\t');
+					// '=' separates the columns only in a line without tabs, so a title in the
+					// tab-separated listing may hold an '='.
+					if (s.IndexOf('\t') < 0) s=s.Replace('=', '\t');
 					sArr = s.Split('\t');
 					// Every non-empty line needs at least four columns, or the index throws and
 					// the catch stops loading the remaining lines.
@@ -556,6 +564,10 @@ namespace DocuShareLib
 			catch( System.Exception oErr )
 			{
 				MessageBox.Show( oErr.Message );
+			}
+			finally
+			{
+				if (fsInput != null) fsInput.Close();
 			}
 		}
 		private void ds_AddNode(string text, string id, string parent, string parentId)
