@@ -70,4 +70,43 @@ public class BatchTests
         Assert.Contains("Line 4: Expecting 5 columns but found 6 columns. Extra columns ignored.", log);
         Assert.Contains("ERROR: File does not exist:\r\n    c.txt", log);
     }
+    [Fact]
+    public void ADateValueKeepsItsDayInEveryTimeZone()
+    {
+        // At any hour, one of the two zones lies on another day than UTC.
+        foreach (string zone in new[] { "Etc/GMT-14", "Etc/GMT+12" })
+        {
+            var set = new LoadSet("a.txt,3/5/2021,Ann,Finance,2020\r\n");
+            var f = set.MainWindow();
+            f.chkDeleteTempFiles.Checked = false;
+            Environment.SetEnvironmentVariable("TZ", zone);
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                f.ValidateData2();
+                f.GenerateData2();
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", null);
+                TimeZoneInfo.ClearCachedData();
+            }
+            Assert.Contains("\"title=2021-3-5T", File.ReadAllText(Path.Combine(set.ScriptDir, "0_a.txt.dsx")));
+        }
+    }
+    [Fact]
+    public void ADocumentFoundOnlyAtItsExpandedFileNameIsLoadedFromThere()
+    {
+        var set = new LoadSet("gone.txt,Memo,b.txt,Sales,2021\r\n", t =>
+        {
+            t.getDataTable().Rows[0]["IsExpression"] = true;
+            t.getDataTable().Rows[0]["ExpressionValue"] = "{Author}";
+        });
+        var f = set.MainWindow();
+        f.chkDeleteTempFiles.Checked = false;
+        f.ValidateData2();
+        f.GenerateData2();
+        Assert.True(f.bProcessComplete);
+        Assert.Equal("second document", File.ReadAllText(Path.Combine(set.ScriptDir, "b.txt.txt")));
+    }
 }

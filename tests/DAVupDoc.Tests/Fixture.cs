@@ -27,13 +27,13 @@ internal static class Fixture
         owner.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(owner, args);
     }
 
-    /// <summary>Runs the code with each message box it shows closed at once; returns their captions.</summary>
-    public static System.Collections.Generic.List<string> ClosingMessageBoxes(Action run)
+    /// <summary>Runs the code with each dialog or message box it shows closed at once; returns their captions.</summary>
+    public static System.Collections.Generic.List<string> ClosingDialogs(Action run)
     {
         var captions = new System.Collections.Generic.List<string>();
         EventHandler close = (s, e) =>
         {
-            foreach (Form box in Application.OpenForms.Cast<Form>().Where(b => b.GetType().Name == "MessageBoxForm").ToArray())
+            foreach (Form box in Application.OpenForms.Cast<Form>().Where(b => b.Modal).ToArray())
             {
                 captions.Add(box.Text);
                 box.Close();

@@ -32,7 +32,7 @@ public class TreeTests
         Assert.False(File.Exists(Path.Combine(Fixture.Field<string>(f, "appDataPath"), "CreateHierarchy.dsx")));
         // A loader that lists nothing: the listing of this run is not shown again.
         var stale = new DocuShareTree();
-        Assert.Equal(new[] { "DocuShareTree Error!" }, Fixture.ClosingMessageBoxes(() =>
+        Assert.Equal(new[] { "DocuShareTree Error!" }, Fixture.ClosingDialogs(() =>
             stale.ds_InitializeTree("c", set.Repository, "", "", "/bin/true", 1, Path.Combine(set.Dir, "tree.txt"), "loader", "secret")));
         Assert.Null(stale.ds_getNodeByNodeTitle("Finance", true));
 
@@ -63,7 +63,7 @@ public class TreeTests
         f.chkUseTree.Checked = true;
         f.chkCreateHierarchy.Checked = true;
         f.chkLoad.Checked = true;
-        Assert.Empty(Fixture.ClosingMessageBoxes(f.ValidateData));
+        Assert.Empty(Fixture.ClosingDialogs(f.ValidateData));
         Assert.False(f.errorsFound);
         Assert.NotNull(Fixture.Field<DocuShareTree>(f, "dst").ds_getNodeByNodeTitle("R=D", true));
         string made = Repository.Objects(set.Repository, "Collection").Single(h => Repository.Props(set.Repository, h)["title"] == "2024");
@@ -72,6 +72,29 @@ public class TreeTests
         f.GenerateData();
         string[] files = Repository.Objects(set.Repository, "File");
         Assert.Equal(new[] { "", "Sales/2024" }, files.Select(h => Repository.PathOf(set.Repository, h)).OrderBy(p => p));
+    }
+
+    [Fact]
+    public void SubcollectionsAreMadeByFirstLetterAndAnEmptyFirstLevelIsCheckedWithout()
+    {
+        var set = new LoadSet("e.txt,Echo note,Eve,,2023\r\nf.txt,Foxtrot list,Fay,Sales,2024\r\n", t =>
+        {
+            t.pFileBy2 = "Year";
+            t.pFileBy3 = "";
+            t.pSubcollections = true;
+        });
+        File.WriteAllText(Path.Combine(set.Dir, "e.txt"), "echo");
+        File.WriteAllText(Path.Combine(set.Dir, "f.txt"), "foxtrot");
+        var f = set.MainWindow();
+        f.chkUseTree.Checked = true;
+        f.chkCreateHierarchy.Checked = true;
+        f.ValidateData();
+        string made = Repository.Objects(set.Repository, "Collection").Single(h => Repository.Props(set.Repository, h)["title"] == "2024");
+        Assert.Equal("S/Sales", Repository.PathOf(set.Repository, made));
+
+        // Without Create Collections, e.txt's level 2 is not found and the Hierarchy Validator opens.
+        f.chkCreateHierarchy.Checked = false;
+        Assert.Equal(new[] { "HierarchyValidator" }, Fixture.ClosingDialogs(f.ValidateData));
     }
 
     [Fact]

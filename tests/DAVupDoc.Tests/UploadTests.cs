@@ -78,5 +78,6 @@ public class ContentIntakeTests
             System.Xml.Linq.XDocument.Parse(xml);
         }
         Assert.Empty(Directory.GetFiles(set.ScriptDir));
+        Assert.Contains("Wrote " + zip, File.ReadAllText(Path.Combine(set.Dir, "logs", "data.csv.log")));
     }
 }

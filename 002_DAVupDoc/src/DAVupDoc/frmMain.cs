@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using System.Data;
 using System.Data.Odbc;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Threading;
 using System.Text;
@@ -978,30 +979,15 @@ namespace DAVupDoc
 			}
 
 			StreamReader sr = new StreamReader(txtDataFile.Text);
+			try
+			{
 
-			if (txtDataFile.Text.ToLower().Trim().EndsWith(".csv"))
-			{
-				bQuotedFields = true;
-				x = new CSVToDataTableClass();
-			}
-            if (bQuotedFields)
-			{
-				strData=x.ProcessCSV_String(sr.ReadLine());
-			}
-			else
-			{
-				strData=sr.ReadLine();
-			}
-            lineNumber++;
-            // Every line is split on tabs; for .csv input, ProcessCSV_String is relied on to turn
-            // the quoted comma-separated line into tab-separated fields first. The first line
-            // supplies the column names stored as Source_Field.
-            df = strData.Split(new char[] { '\t' });
-
-            int iFieldCount = df.GetLength(0);
-			while (sr.Peek() != -1) 
-			{
-				if (bQuotedFields)
+				if (txtDataFile.Text.ToLower().Trim().EndsWith(".csv"))
+				{
+					bQuotedFields = true;
+					x = new CSVToDataTableClass();
+				}
+                if (bQuotedFields)
 				{
 					strData=x.ProcessCSV_String(sr.ReadLine());
 				}
@@ -1010,76 +996,96 @@ namespace DAVupDoc
 					strData=sr.ReadLine();
 				}
                 lineNumber++;
-                d = strData.Split(new char[] { '\t' });
+                // Every line is split on tabs; for .csv input, ProcessCSV_String is relied on to turn
+                // the quoted comma-separated line into tab-separated fields first. The first line
+                // supplies the column names stored as Source_Field.
+                df = strData.Split(new char[] { '\t' });
 
-                int tmpFieldCount = d.GetLength(0);
-				for (int i=0;i<tmpFieldCount;i++)
+                int iFieldCount = df.GetLength(0);
+				while (sr.Peek() != -1) 
 				{
-					if (d[i] == null)
+					if (bQuotedFields)
 					{
-						d[i]="";
+						strData=x.ProcessCSV_String(sr.ReadLine());
 					}
-					if (d[i].StartsWith("\"") && d[i].EndsWith("\""))
+					else
 					{
-						d[i]=d[i].Substring(1,d[i].Length-2);
+						strData=sr.ReadLine();
 					}
-					try
+                    lineNumber++;
+                    d = strData.Split(new char[] { '\t' });
+
+                    int tmpFieldCount = d.GetLength(0);
+					for (int i=0;i<tmpFieldCount;i++)
 					{
-                        DateTime originalDate;
-						if (looksLikeDate(d[i]))
+						if (d[i] == null)
 						{
-							originalDate=Convert.ToDateTime(d[i]);
-							// The current time of day is added before converting to UTC so that a
-							// date-only value does not land on the previous day in time zones
-							// ahead of UTC.
-							originalDate=originalDate.Add(new TimeSpan(DateTime.Now.Hour,DateTime.Now.Minute,DateTime.Now.Second));
-							DateTime toConvert = originalDate.ToUniversalTime();
-                            if (chkUseContentIntake.Checked)
-                            {
-                                // Content intake takes M/d/yyyy without padding, while the loader
-                                // script gets an ISO-like UTC stamp. Example: 3/5/2021 read at
-                                // 14:07:09 in UTC+0 becomes 2021-3-5T14:7:9Z, with the parts
-                                // unpadded.
-                                d[i] = toConvert.Month + "/" + toConvert.Day + "/" + toConvert.Year;
-                            }
-                            else
-                            {
-                                d[i] = toConvert.Year + "-" + toConvert.Month + "-" + toConvert.Day + "T" + toConvert.Hour.ToString() + ":" + toConvert.Minute.ToString() + ":" + toConvert.Second.ToString() + "Z";
-                            }
+							d[i]="";
+						}
+						if (d[i].StartsWith("\"") && d[i].EndsWith("\""))
+						{
+							d[i]=d[i].Substring(1,d[i].Length-2);
+						}
+						try
+						{
+                            DateTime originalDate;
+							if (looksLikeDate(d[i]))
+							{
+								originalDate=Convert.ToDateTime(d[i]);
+								// The date is kept and given the current UTC time of day, so that no
+								// time zone moves a date-only value to the previous or the next day.
+								originalDate=originalDate.Add(new TimeSpan(DateTime.UtcNow.Hour,DateTime.UtcNow.Minute,DateTime.UtcNow.Second));
+								DateTime toConvert = DateTime.SpecifyKind(originalDate, DateTimeKind.Utc);
+                                if (chkUseContentIntake.Checked)
+                                {
+                                    // Content intake takes M/d/yyyy without padding, while the loader
+                                    // script gets an ISO-like UTC stamp. Example: 3/5/2021 read at
+                                    // 14:07:09 in UTC+0 becomes 2021-3-5T14:7:9Z, with the parts
+                                    // unpadded.
+                                    d[i] = toConvert.Month + "/" + toConvert.Day + "/" + toConvert.Year;
+                                }
+                                else
+                                {
+                                    d[i] = toConvert.Year + "-" + toConvert.Month + "-" + toConvert.Day + "T" + toConvert.Hour.ToString() + ":" + toConvert.Minute.ToString() + ":" + toConvert.Second.ToString() + "Z";
+                                }
+							}
+						}
+						catch (Exception)
+						{                        
 						}
 					}
-					catch (Exception)
-					{                        
+                    // Short rows store only the cells they have, and extra cells beyond the header
+                    // count are dropped. The mismatch is then reported below.
+                    int tmpCellCount = Math.Min(iFieldCount, tmpFieldCount);
+                    for (int i = 0; i < tmpCellCount; i++)
+					{
+						Q1 = "insert into [Customer Data] (FileName,Source_Field,Source_Value) values (?,?,?);";
+						cmd.CommandText = Q1;
+						cmd.Parameters.Clear();
+						// Every cell of the row is keyed by the file-name column, so
+						// iFileNamePropertyIndex must be set from the template before this runs. A row
+						// shorter than that index throws here.
+						cmd.Parameters.AddWithValue("@d1",d[iFileNamePropertyIndex]);
+						cmd.Parameters.AddWithValue("@d2",df[i]);
+						cmd.Parameters.AddWithValue("@d3",d[i]);
+						cmd.ExecuteNonQuery();
 					}
+                    if (iFieldCount < tmpFieldCount)
+                    {
+                        String warning = "Line " + lineNumber.ToString() + ": Expecting " + iFieldCount + " columns but found " + tmpFieldCount + " columns. Extra columns ignored.\r\n";
+                        WriteLogMessage(warning, false);
+                    }
+                    else if (iFieldCount > tmpFieldCount)
+                    {
+                        String warning = "Line " + lineNumber.ToString() + ": Expecting " + iFieldCount + " columns but found " + tmpFieldCount + " columns. Missing columns assumed to be null.\r\n";
+                        WriteLogMessage(warning, false);
+                    }
 				}
-                // Short rows store only the cells they have, and extra cells beyond the header
-                // count are dropped. The mismatch is then reported below.
-                int tmpCellCount = Math.Min(iFieldCount, tmpFieldCount);
-                for (int i = 0; i < tmpCellCount; i++)
-				{
-					Q1 = "insert into [Customer Data] (FileName,Source_Field,Source_Value) values (?,?,?);";
-					cmd.CommandText = Q1;
-					cmd.Parameters.Clear();
-					// Every cell of the row is keyed by the file-name column, so
-					// iFileNamePropertyIndex must be set from the template before this runs. A row
-					// shorter than that index throws here.
-					cmd.Parameters.AddWithValue("@d1",d[iFileNamePropertyIndex]);
-					cmd.Parameters.AddWithValue("@d2",df[i]);
-					cmd.Parameters.AddWithValue("@d3",d[i]);
-					cmd.ExecuteNonQuery();
-				}
-                if (iFieldCount < tmpFieldCount)
-                {
-                    String warning = "Line " + lineNumber.ToString() + ": Expecting " + iFieldCount + " columns but found " + tmpFieldCount + " columns. Extra columns ignored.\r\n";
-                    WriteLogMessage(warning, false);
-                }
-                else if (iFieldCount > tmpFieldCount)
-                {
-                    String warning = "Line " + lineNumber.ToString() + ": Expecting " + iFieldCount + " columns but found " + tmpFieldCount + " columns. Missing columns assumed to be null.\r\n";
-                    WriteLogMessage(warning, false);
-                }
 			}
-			sr.Close();
+			finally
+			{
+				sr.Close();
+			}
 			x=null;
 		}
 		private void LoadHierarchyTree()
@@ -1120,7 +1126,7 @@ namespace DAVupDoc
                 DateTime expiration = DateTime.Now.AddYears(Convert.ToInt32(f.pExpirationYears));
                 if (chkUseContentIntake.Checked)
                 {
-                    strExpirationDate = expiration.ToString("MM/dd/yyyy");
+                    strExpirationDate = expiration.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture);
                 }
                 else
                 {
@@ -1142,7 +1148,7 @@ namespace DAVupDoc
                 DateTime deletion = DateTime.Now.AddYears(Convert.ToInt32(f.pDeletionYears));
                 if (chkUseContentIntake.Checked)
                 {
-                    strDeletionDate = deletion.ToString("MM/dd/yyyy");
+                    strDeletionDate = deletion.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture);
                 }
                 else
                 {
@@ -1645,8 +1651,13 @@ namespace DAVupDoc
                 {
                     Directory.Delete(strTempDirectory, true);
                 }
-                catch (Exception)
-                {}
+                catch (Exception e)
+                {
+                    // Files left from an earlier run would go into this package.
+                    bErrorsFound = true;
+                    WriteLogMessage("ERROR: " + e.Message + "\r\n", false);
+                    return;
+                }
                 System.Threading.Thread.Sleep(500);
                 Directory.CreateDirectory(strTempDirectory);
             }
@@ -2887,6 +2898,7 @@ namespace DAVupDoc
             
 
             String newLoadFileName = loadFileName;
+			String expandedFileName = null;
 			String ext;
 			try
 			{
@@ -2918,6 +2930,7 @@ namespace DAVupDoc
 						if (dr.GetBoolean(3))                      // Check IsExpression to see if it is an expression
 						{
 							newLoadFileName = dr.GetString(6);     // Use Expanded Expression instead of raw value
+							expandedFileName = newLoadFileName;
 							// An expanded file name without a drive letter is reduced to its last
 							// path segment, since the upload takes a bare name inside the temp
 							// directory.
@@ -2978,16 +2991,22 @@ namespace DAVupDoc
 
 			// The file is always copied into the temp directory under the name it will be uploaded
 			// as, so renaming never touches the source. cmbFilesLoad records the copy for later
-			// cleanup.
+			// cleanup. A file that GenerateDSX2 found only at its expanded file name is copied
+			// from there.
+			String sourceFile = loadFileDir + Path.DirectorySeparatorChar + loadFileName;
+			if (!File.Exists(sourceFile) && expandedFileName != null)
+			{
+				sourceFile = expandedFileName;
+			}
 			if (! loadFileName.Equals(newLoadFileName))
 			{
                 newLoadFileName = CleanupFileName(newLoadFileName,ext);
-                File.Copy(loadFileDir + Path.DirectorySeparatorChar + loadFileName, strTempDirectory + Path.DirectorySeparatorChar + newLoadFileName, true);
+                File.Copy(sourceFile, strTempDirectory + Path.DirectorySeparatorChar + newLoadFileName, true);
                 cmbFilesLoad.Items[ndx] = strTempDirectory + Path.DirectorySeparatorChar + newLoadFileName;
 			}
 			else
 			{
-				File.Copy(loadFileDir + Path.DirectorySeparatorChar + loadFileName, strTempDirectory + Path.DirectorySeparatorChar + loadFileName, true);
+				File.Copy(sourceFile, strTempDirectory + Path.DirectorySeparatorChar + loadFileName, true);
                 cmbFilesLoad.Items[ndx] = strTempDirectory + Path.DirectorySeparatorChar + loadFileName;
 			}
 
@@ -3108,7 +3127,7 @@ namespace DAVupDoc
                             if (this.looksLikeDate(value))
                             {
                                 DateTime parsedValue = Convert.ToDateTime(value);
-                                String newValue = parsedValue.ToString("MM/dd/yyyy");
+                                String newValue = parsedValue.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture);
                                 cmdLine.Append(" type=\"date\" format=\"MM/dd/yyyy\">");
                                 cmdLine.Append(newValue);
                             }
@@ -3281,6 +3300,7 @@ namespace DAVupDoc
 			OdbcDataReader dr = cmd.ExecuteReader();
 			if (! dr.HasRows) 
 			{
+				dr.Close();
 				return false;
 			}
 			OdbcCommand cmd2 = new OdbcCommand();
@@ -3580,54 +3600,60 @@ namespace DAVupDoc
 			Directory.SetCurrentDirectory(txtLoadPath.Text);
 			
 			con.Open();
-			
-			SetStatusMessage("Cleaning database...");
-			// Order matters here. Tables are cleared, then data, configuration and mapping are
-			// loaded. Only then can the join in RunStoredQueries, the file list and the hierarchy
-			// rows be built, and expressions are expanded last.
-			CleanOutDBTables(con,cmd);
-
-			SetStatusMessage("Loading data file to database...");
-			LoadDataFile(con,cmd);
-			
-			SetStatusMessage("Loading configuration information to database...");
-			LoadConfigurationInfo(con,cmd);
-
-            SetStatusMessage("Loading hierarchy...");
-            LoadHierarchyTree();
-
-            SetStatusMessage("Generating data tables...");
-			RunStoredQueries(con,cmd);
-			
-			SetStatusMessage("Getting distinct file list...");
-			getDistinctFileList(con,cmd);
-			
-			SetStatusMessage("Resetting hierarchy table...");
-            ResetHierarchyTable(con, cmd);
-
-            if (chkCreateHierarchy.Checked)
-            {
-                SetStatusMessage("Creating new hierarchy...");
-                CreateHierarchyScript(con);
-                SetStatusMessage("Reloading hierarchy...");
-                LoadHierarchyTree();
-            }
-            if (! chkCreateHierarchy.Checked)
-            {
-                SetStatusMessage("Validating Hierarchy...");
-                ValidateHierarchy(con, cmd);
-            }
-			
-			SetStatusMessage("Updating Expression Values...");
-			// Repeated until UpdateExpressions finds no unexpanded rows.
-			bool tmp = UpdateExpressions(con,cmd);
-			while (tmp)
+			try
 			{
-				tmp=UpdateExpressions(con,cmd);
-			}
+			
+				SetStatusMessage("Cleaning database...");
+				// Order matters here. Tables are cleared, then data, configuration and mapping are
+				// loaded. Only then can the join in RunStoredQueries, the file list and the hierarchy
+				// rows be built, and expressions are expanded last.
+				CleanOutDBTables(con,cmd);
 
-			SetStatusMessage("");
-			con.Close();
+				SetStatusMessage("Loading data file to database...");
+				LoadDataFile(con,cmd);
+			
+				SetStatusMessage("Loading configuration information to database...");
+				LoadConfigurationInfo(con,cmd);
+
+                SetStatusMessage("Loading hierarchy...");
+                LoadHierarchyTree();
+
+                SetStatusMessage("Generating data tables...");
+				RunStoredQueries(con,cmd);
+			
+				SetStatusMessage("Getting distinct file list...");
+				getDistinctFileList(con,cmd);
+			
+				SetStatusMessage("Resetting hierarchy table...");
+                ResetHierarchyTable(con, cmd);
+
+                if (chkCreateHierarchy.Checked)
+                {
+                    SetStatusMessage("Creating new hierarchy...");
+                    CreateHierarchyScript(con);
+                    SetStatusMessage("Reloading hierarchy...");
+                    LoadHierarchyTree();
+                }
+                if (! chkCreateHierarchy.Checked)
+                {
+                    SetStatusMessage("Validating Hierarchy...");
+                    ValidateHierarchy(con, cmd);
+                }
+			
+				SetStatusMessage("Updating Expression Values...");
+				// Repeated until UpdateExpressions finds no unexpanded rows.
+				bool tmp = UpdateExpressions(con,cmd);
+				while (tmp)
+				{
+					tmp=UpdateExpressions(con,cmd);
+				}
+
+				SetStatusMessage("");
+			}
+			finally
+			{
+				con.Close();
+			}
 			Cursor.Current = Cursors.Default;
             if (!chkCreateHierarchy.Checked && bHierarchyErrors)
             {
@@ -3660,8 +3686,8 @@ namespace DAVupDoc
                 WriteLogMessage("Content Intake directory: " + e.Message,false);
                 bDirectoryOK = false;
             }
-            // In batch mode the application exits right after this check, whatever its result.
-            if (bBatchMode)
+            // In batch mode the application exits when the directory is missing.
+            if (bBatchMode && !bDirectoryOK)
             {
                 closeLogFile();
                 Application.Exit();
@@ -3716,34 +3742,40 @@ namespace DAVupDoc
             Directory.SetCurrentDirectory(txtLoadPath.Text);
 
             con.Open();
-
-            SetStatusMessage("Cleaning database...");
-            CleanOutDBTables(con, cmd);
-
-            SetStatusMessage("Loading data file to database...");
-            LoadDataFile(con, cmd);
-
-            SetStatusMessage("Loading configuration information to database...");
-            LoadConfigurationInfo(con, cmd);
-
-            SetStatusMessage("Generating data tables...");
-            RunStoredQueries(con, cmd);
-
-            SetStatusMessage("Getting distinct file list...");
-            getDistinctFileList(con, cmd);
-
-            SetStatusMessage("Resetting hierarchy table...");
-            ResetHierarchyTable(con, cmd);
-
-            SetStatusMessage("Updating Expression Values...");
-            bool tmp = UpdateExpressions(con, cmd);
-            while (tmp)
+            try
             {
-                tmp = UpdateExpressions(con, cmd);
-            }
 
-            SetStatusMessage("");
-            con.Close();
+                SetStatusMessage("Cleaning database...");
+                CleanOutDBTables(con, cmd);
+
+                SetStatusMessage("Loading data file to database...");
+                LoadDataFile(con, cmd);
+
+                SetStatusMessage("Loading configuration information to database...");
+                LoadConfigurationInfo(con, cmd);
+
+                SetStatusMessage("Generating data tables...");
+                RunStoredQueries(con, cmd);
+
+                SetStatusMessage("Getting distinct file list...");
+                getDistinctFileList(con, cmd);
+
+                SetStatusMessage("Resetting hierarchy table...");
+                ResetHierarchyTable(con, cmd);
+
+                SetStatusMessage("Updating Expression Values...");
+                bool tmp = UpdateExpressions(con, cmd);
+                while (tmp)
+                {
+                    tmp = UpdateExpressions(con, cmd);
+                }
+
+                SetStatusMessage("");
+            }
+            finally
+            {
+                con.Close();
+            }
             Cursor.Current = Cursors.Default;
             WriteLogMessage("Validation processed.", false);
             if (!bErrorsFound)
@@ -4232,7 +4264,7 @@ namespace DAVupDoc
                     {
 						if (bMkdirSub) 
                         {
-							sw.WriteLine("mkdir \"" + SubCollection.ToUpper() + "\"");
+							sw.WriteLine("mkdir \"" + EscapeScriptValue(SubCollection.ToUpper()) + "\"");
 							sw.WriteLine("cd %DSHandle%");
                         }
                     }
@@ -4242,7 +4274,7 @@ namespace DAVupDoc
                         {
 							sw.WriteLine("cd " + sSubCollectionNode.ToString());
                         }
-						sw.WriteLine("mkdir \"" + sFileBy1 + "\"");
+						sw.WriteLine("mkdir \"" + EscapeScriptValue(sFileBy1) + "\"");
 						sw.WriteLine("cd %DSHandle%");
 					}
 					if (bMkdir2 && !sFileBy2.Trim().Equals(""))
@@ -4251,7 +4283,7 @@ namespace DAVupDoc
 						{
 							sw.WriteLine("cd " + sNode1.ToString());
 						}
-						sw.WriteLine("mkdir \"" + sFileBy2 + "\"");
+						sw.WriteLine("mkdir \"" + EscapeScriptValue(sFileBy2) + "\"");
 						sw.WriteLine("cd %DSHandle%");
 					}
 					if (bMkdir3 && !sFileBy3.Trim().Equals(""))
@@ -4260,7 +4292,7 @@ namespace DAVupDoc
 						{
 							sw.WriteLine("cd " + sNode2.ToString());
 						}
-						sw.WriteLine("mkdir \"" + sFileBy3 + "\"");
+						sw.WriteLine("mkdir \"" + EscapeScriptValue(sFileBy3) + "\"");
 						sw.WriteLine("cd %DSHandle%");
 					}	
 					if (bMkdir4 && !sFileBy4.Trim().Equals(""))
@@ -4269,7 +4301,7 @@ namespace DAVupDoc
 						{
 							sw.WriteLine("cd " + sNode3.ToString());
 						}
-						sw.WriteLine("mkdir \"" + sFileBy4 + "\"");
+						sw.WriteLine("mkdir \"" + EscapeScriptValue(sFileBy4) + "\"");
 						sw.WriteLine("cd %DSHandle%");
 					}	
 					if (bMkdir5 && !sFileBy5.Trim().Equals(""))
@@ -4278,7 +4310,7 @@ namespace DAVupDoc
 						{
 							sw.WriteLine("cd " + sNode4.ToString());
 						}
-						sw.WriteLine("mkdir \"" + sFileBy5 + "\"");
+						sw.WriteLine("mkdir \"" + EscapeScriptValue(sFileBy5) + "\"");
 						sw.WriteLine("cd %DSHandle%");
 					}
 				}
@@ -4292,6 +4324,7 @@ namespace DAVupDoc
 				// The script holds the login in plain text.
 				File.Delete(tempDSXFile);
 			}
+			sw.Close();
 			dr.Close();
 			dr=null;
 		}
