@@ -59,7 +59,7 @@ namespace DAVupDoc
 				dTableStyle.AllowSorting=false;	
 				dTableStyle.HeaderBackColor=Color.Navy;
 				dTableStyle.HeaderForeColor=Color.White;
-				dTableStyle.HeaderFont=new Font("Microsoft Sans \t\t\t\t\tSerif",9f, FontStyle.Bold, GraphicsUnit.Point, ((byte)(0)));
+				dTableStyle.HeaderFont=new Font("Microsoft Sans Serif",9f, FontStyle.Bold, GraphicsUnit.Point, ((byte)(0)));
 				dTableStyle.GridLineColor=Color.DarkGray;
 				dTableStyle.PreferredRowHeight=22;
 				datagrid1.BackgroundColor=Color.White;
@@ -78,26 +78,31 @@ namespace DAVupDoc
 		{
 			try
 			{
-				SqlConnection selCon = new SqlConnection("Database=****; Server=*****; uid = ***; pwd=*****");
-				selCon.Open();	
-		
-				SqlCommand cmdSelect = new SqlCommand();
-				cmdSelect.Connection=selCon;
-				cmdSelect.CommandType=CommandType.Text;			
-				cmdSelect.CommandText = "SELECT ControlName,Control,Description FROM t_TestControls";
-				DataSet dataset =new DataSet();		
-				SqlDataAdapter adapter = new SqlDataAdapter(cmdSelect);
-				adapter.Fill(dataset);			
-				for(int i=0;i<dataset.Tables[0].Rows.Count;i++)
+				using (SqlConnection selCon = new SqlConnection("Database=****; Server=*****; uid = ***; pwd=*****"))
 				{
-					dataTable.LoadDataRow(arrstr,true);
-					datagrid1[i,0]=dataset.Tables[0].Rows[i].ItemArray[0].ToString();
-					datagrid1[i,1]=dataset.Tables[0].Rows[i].ItemArray[1].ToString();
-					datagrid1[i,2]=dataset.Tables[0].Rows[i].ItemArray[2].ToString();
-				}	
+					selCon.Open();	
+		
+					SqlCommand cmdSelect = new SqlCommand();
+					cmdSelect.Connection=selCon;
+					cmdSelect.CommandType=CommandType.Text;			
+					cmdSelect.CommandText = "SELECT ControlName,Control,Description FROM t_TestControls";
+					DataSet dataset =new DataSet();		
+					SqlDataAdapter adapter = new SqlDataAdapter(cmdSelect);
+					adapter.Fill(dataset);			
+					// Each load replaces the rows of the one before.
+					dataTable.Rows.Clear();
+					for(int i=0;i<dataset.Tables[0].Rows.Count;i++)
+					{
+						dataTable.LoadDataRow(arrstr,true);
+						datagrid1[i,0]=dataset.Tables[0].Rows[i].ItemArray[0].ToString();
+						datagrid1[i,1]=dataset.Tables[0].Rows[i].ItemArray[1].ToString();
+						datagrid1[i,2]=dataset.Tables[0].Rows[i].ItemArray[2].ToString();
+					}	
+				}
 			}
-			catch(Exception)
+			catch(Exception ex)
 			{
+				MessageBox.Show(this, ex.Message);
 			}
 		}
 		#region Windows Form Designer generated code
@@ -162,6 +167,11 @@ namespace DAVupDoc
 
 		private void dgdFunctionArea_GotFocus(object o,EventArgs e)
 		{
+			// The control added at the last focus makes room for this one.
+			while (datagridtextBox.TextBox.Controls.Count > 0)
+			{
+				datagridtextBox.TextBox.Controls[0].Dispose();
+			}
 			comboControl= new ComboBox();
 			comboControl.Cursor=Cursors.Arrow;
 			comboControl.DropDownStyle = ComboBoxStyle.DropDown;
