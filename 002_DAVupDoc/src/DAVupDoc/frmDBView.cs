@@ -201,7 +201,7 @@ namespace DAVupDoc
             {
                 System.Type t = dg.GetType();
                 System.Reflection.MethodInfo o = t.GetMethod("ColAutoResize", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
-                for (int i = dg.FirstVisibleColumn; i < dg.VisibleColumnCount; i++)
+                for (int i = dg.FirstVisibleColumn; i < dg.FirstVisibleColumn + dg.VisibleColumnCount; i++)
                 {
                     o.Invoke(dg, new object[] { i });
                 }

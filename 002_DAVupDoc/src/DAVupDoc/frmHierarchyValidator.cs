@@ -40,7 +40,7 @@ namespace DAVupDoc
         private int iCurrentRow = 0;
         /// <summary>
         /// Opened on first activation and left open for the form's lifetime; the save handler
-        /// reuses it.
+        /// reuses it. Dispose closes it.
         /// </summary>
         private OdbcConnection con;
         private OdbcCommand cmd;
@@ -97,6 +97,10 @@ namespace DAVupDoc
                 if(components != null)
                 {
                     components.Dispose();
+                }
+                if(con != null)
+                {
+                    con.Dispose();
                 }
             }
             base.Dispose( disposing );
@@ -253,18 +257,21 @@ namespace DAVupDoc
 
                 ds = new DataSet();
                 try {
-                    // A failed fill only shows the message; the grid then binds to a DataSet
-                    // without a Hierarchy table.
+                    // A failed fill shows the message and closes the dialog, since there are no
+                    // rows to validate.
                     da.Fill(ds, "Hierarchy");
                 }
                 catch (Exception ex) {
                     MessageBox.Show(ex.Message);
+                    con.Close();
+                    this.Close();
+                    return;
                 }
 
                 dataGrid1.DataSource = ds;
                 dataGrid1.DataMember = "Hierarchy";
 
-                DataView dvInbound = new DataView(ds.Tables["Hierarchy"]);
+                DataView dvInbound = (DataView)((CurrencyManager)BindingContext[ds, "Hierarchy"]).List;
                 dvInbound.AllowNew = false;
                 dvInbound.AllowEdit = true;
 
@@ -340,7 +347,7 @@ namespace DAVupDoc
             try {
                 System.Type t = dg.GetType();
                 System.Reflection.MethodInfo o = t.GetMethod("ColAutoResize", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
-                for (int i = dg.FirstVisibleColumn; i < dg.VisibleColumnCount; i++) {
+                for (int i = dg.FirstVisibleColumn; i < dg.FirstVisibleColumn + dg.VisibleColumnCount; i++) {
                     o.Invoke(dg, new object[] { i });
                 }
 
