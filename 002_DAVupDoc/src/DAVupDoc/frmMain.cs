@@ -989,11 +989,11 @@ namespace DAVupDoc
 				}
                 if (bQuotedFields)
 				{
-					strData=x.ProcessCSV_String(sr.ReadLine());
+					strData=x.ProcessCSV_String(sr.ReadLine() ?? "");
 				}
 				else
 				{
-					strData=sr.ReadLine();
+					strData=sr.ReadLine() ?? "";
 				}
                 lineNumber++;
                 // Every line is split on tabs; for .csv input, ProcessCSV_String is relied on to turn
