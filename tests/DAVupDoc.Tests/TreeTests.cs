@@ -47,13 +47,7 @@ public class TreeTests
     [Fact]
     public void CreateCollectionsTakesARowWithAnEmptyFirstLevel()
     {
-        var set = new LoadSet("e.txt,Echo note,Eve,,2023\r\nf.txt,Foxtrot list,Fay,Sales,2024\r\n", t =>
-        {
-            t.pFileBy2 = "Year";
-            t.pFileBy3 = "";
-        });
-        File.WriteAllText(Path.Combine(set.Dir, "e.txt"), "echo");
-        File.WriteAllText(Path.Combine(set.Dir, "f.txt"), "foxtrot");
+        var set = EmptyFirstLevelSet(false);
         // The server already holds a collection Sales.
         Directory.CreateDirectory(set.Repository);
         File.WriteAllText(Path.Combine(set.Repository, "Collection-1.properties"), "title=Collection-1\nparent=\n");
@@ -77,14 +71,7 @@ public class TreeTests
     [Fact]
     public void SubcollectionsAreMadeByFirstLetterAndAnEmptyFirstLevelIsCheckedWithout()
     {
-        var set = new LoadSet("e.txt,Echo note,Eve,,2023\r\nf.txt,Foxtrot list,Fay,Sales,2024\r\n", t =>
-        {
-            t.pFileBy2 = "Year";
-            t.pFileBy3 = "";
-            t.pSubcollections = true;
-        });
-        File.WriteAllText(Path.Combine(set.Dir, "e.txt"), "echo");
-        File.WriteAllText(Path.Combine(set.Dir, "f.txt"), "foxtrot");
+        var set = EmptyFirstLevelSet(true);
         var f = set.MainWindow();
         f.chkUseTree.Checked = true;
         f.chkCreateHierarchy.Checked = true;
@@ -95,6 +82,20 @@ public class TreeTests
         // Without Create Collections, e.txt's level 2 is not found and the Hierarchy Validator opens.
         f.chkCreateHierarchy.Checked = false;
         Assert.Equal(new[] { "HierarchyValidator" }, Fixture.ClosingDialogs(f.ValidateData));
+    }
+
+    /// <summary>e.txt with an empty level 1 and f.txt under Sales, filed by Dept and Year.</summary>
+    private static LoadSet EmptyFirstLevelSet(bool subcollections)
+    {
+        var set = new LoadSet("e.txt,Echo note,Eve,,2023\r\nf.txt,Foxtrot list,Fay,Sales,2024\r\n", t =>
+        {
+            t.pFileBy2 = "Year";
+            t.pFileBy3 = "";
+            t.pSubcollections = subcollections;
+        });
+        File.WriteAllText(Path.Combine(set.Dir, "e.txt"), "echo");
+        File.WriteAllText(Path.Combine(set.Dir, "f.txt"), "foxtrot");
+        return set;
     }
 
     [Fact]
