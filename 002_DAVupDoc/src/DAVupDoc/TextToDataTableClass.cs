@@ -23,24 +23,24 @@ namespace DAVupDoc
             {
                 bool ColumnCreated = false;
                 string Increment = "";
-                int IncremetNo = 0;
+                int IncrementNo = 0;
 
                 while (!ColumnCreated)
                 {
-                    string ColumnTristana = Field + Increment;
-                    ColumnTristana = ColumnTristana.Replace("#", "");
-                    ColumnTristana = ColumnTristana.Replace("'", "");
-                    ColumnTristana = ColumnTristana.Replace("&", "");
+                    string ColumnName = Field + Increment;
+                    ColumnName = ColumnName.Replace("#", "");
+                    ColumnName = ColumnName.Replace("'", "");
+                    ColumnName = ColumnName.Replace("&", "");
 
-                    if (!resultDS.Tables[TableName].Columns.Contains(ColumnTristana))
+                    if (!resultDS.Tables[TableName].Columns.Contains(ColumnName))
                     {
-                        resultDS.Tables[TableName].Columns.Add(ColumnTristana);
+                        resultDS.Tables[TableName].Columns.Add(ColumnName);
                         ColumnCreated = true;
                     }
                     else
                     {
-                        IncremetNo += 1;
-                        Increment = "_" + IncremetNo.ToString();
+                        IncrementNo += 1;
+                        Increment = "_" + IncrementNo.ToString();
                     }
                 }
             }
