@@ -183,7 +183,7 @@ namespace DocuShareLib
 			}
 			set 
 			{ 
-				iCollectionID = Convert.ToInt32(value);
+				iCollectionID = value;
 			}
 		}
 		public string  dsp_Password
@@ -224,7 +224,7 @@ namespace DocuShareLib
 		{
 			get
 			{
-				return lblCaption.Text.ToString();
+				return lblCaption.Text;
 			}
 			set
 			{
@@ -299,45 +299,45 @@ namespace DocuShareLib
 					if (File.Exists(strTreeFile))
 						File.Delete(strTreeFile);
 
-					System.IO.FileStream fsInput = new System.IO.FileStream(strBatchFile, System.IO.FileMode.Create, System.IO.FileAccess.Write, System.IO.FileShare.Read);
-					System.IO.StreamWriter orderFile = new System.IO.StreamWriter(fsInput);
+					System.IO.FileStream fsBatch = new System.IO.FileStream(strBatchFile, System.IO.FileMode.Create, System.IO.FileAccess.Write, System.IO.FileShare.Read);
+					System.IO.StreamWriter batchFile = new System.IO.StreamWriter(fsBatch);
 
-					orderFile.WriteLine("@echo off");
+					batchFile.WriteLine("@echo off");
 				
-					orderFile.WriteLine("setparam server " + ds_SingleLine(strURL));
+					batchFile.WriteLine("setparam server " + ds_SingleLine(strURL));
 					// strProxy and strDomain must not be null, since Trim is called on them; an
 					// empty string means the line is omitted.
 					if (strProxy.Trim().Length > 0)
 					{
-						orderFile.WriteLine("setparam proxy " + ds_SingleLine(strProxy));
+						batchFile.WriteLine("setparam proxy " + ds_SingleLine(strProxy));
 					}
 					if (strDomain.Trim().Length > 0)
 					{
-						orderFile.WriteLine("setparam Domain " + ds_SingleLine(strDomain));
+						batchFile.WriteLine("setparam Domain " + ds_SingleLine(strDomain));
 					}
 
 
-					orderFile.WriteLine("setparam uploadclashprompt 1");
+					batchFile.WriteLine("setparam uploadclashprompt 1");
 
 					// User name and password are written as plain text into the script file in the
 					// application data folder; the file is deleted once the loader has run.
-					orderFile.WriteLine("login " + ds_SingleLine(strUserName) + " " + ds_SingleLine(strPassword));
+					batchFile.WriteLine("login " + ds_SingleLine(strUserName) + " " + ds_SingleLine(strPassword));
 
-					orderFile.WriteLine("echo on");
+					batchFile.WriteLine("echo on");
 
 
 					// The listing is written to the application data folder so that it lands at
 					// strTreeFile, which is read by ds_genFormattedTreeFile.
-					orderFile.WriteLine("lcd \"" + appDataPath + "\"");
-					orderFile.WriteLine("cd " + Convert.ToInt32(iCollectionID).ToString());
-					orderFile.WriteLine("cls");
+					batchFile.WriteLine("lcd \"" + appDataPath + "\"");
+					batchFile.WriteLine("cd " + iCollectionID.ToString());
+					batchFile.WriteLine("cls");
 						
 
-					orderFile.WriteLine("tree -output=DocuShareTree.txt");
+					batchFile.WriteLine("tree -output=DocuShareTree.txt");
 
-					orderFile.WriteLine("exit");
-					orderFile.Close();
-					fsInput.Close();
+					batchFile.WriteLine("exit");
+					batchFile.Close();
+					fsBatch.Close();
 
 				   
 					System.Diagnostics.Process proc = new System.Diagnostics.Process();
@@ -362,10 +362,10 @@ namespace DocuShareLib
 		private void ds_genFormattedTreeFile()
 		{
 			string s=null;
-			string[] sArrText = new string[20];
-			string[] sArrParent = new string[20];
+			string[] sArrId = new string[20];
+			string[] sArrTitle = new string[20];
 			System.IO.StreamReader sr = null;
-			System.IO.StreamWriter orderFile = null;
+			System.IO.StreamWriter outFile = null;
 
 			try
 			{
@@ -373,8 +373,8 @@ namespace DocuShareLib
 				if (!File.Exists(strTreeFile)) return;
 				
 				sr = new System.IO.StreamReader(strTreeFile);
-				System.IO.FileStream fsInput = new System.IO.FileStream(strOutFile, System.IO.FileMode.Create, System.IO.FileAccess.Write, System.IO.FileShare.Read);
-				orderFile = new System.IO.StreamWriter(fsInput);
+				System.IO.FileStream fsOutput = new System.IO.FileStream(strOutFile, System.IO.FileMode.Create, System.IO.FileAccess.Write, System.IO.FileShare.Read);
+				outFile = new System.IO.StreamWriter(fsOutput);
 				int j;
 
 				// The first line of the tree file is read and discarded before the loop, so the
@@ -386,8 +386,8 @@ namespace DocuShareLib
 					// Groups: 1 is the leading spaces, 2 the title, 4 the collection number. A
 					// line that does not match yields empty groups, so it is written at depth 0
 					// with the identifier "c" alone.
-					Regex objAlphaPattern = new Regex("^( *)(.+)(\\(Collection-)(\\d+)"); 
-					Match match = objAlphaPattern.Match(s);
+					Regex objLinePattern = new Regex("^( *)(.+)(\\(Collection-)(\\d+)"); 
+					Match match = objLinePattern.Match(s);
 					string strSpace = match.Groups[1].Value;
 					string strText = match.Groups[2].Value.TrimEnd();
 					string strId = "c" + match.Groups[4].Value.TrimEnd();
@@ -395,35 +395,35 @@ namespace DocuShareLib
 					// Depth is two spaces per level: a line indented by 4 spaces gets j = 2 and
 					// its parent is the last entry seen at depth 1. The arrays hold 20 levels, so
 					// depth 20 or more throws and ends the whole conversion.
-					j = Convert.ToInt32(strSpace.Length)/2;
-					// sArrText keeps the last identifier seen at each depth and sArrParent the
+					j = strSpace.Length/2;
+					// sArrId keeps the last identifier seen at each depth and sArrTitle the
 					// last title, so a child's parent columns come from the most recent line one
 					// level up. This relies on the listing being in depth-first order.
-					sArrText[j] = strId;
-					sArrParent[j] = strText;
+					sArrId[j] = strId;
+					sArrTitle[j] = strText;
 					if (j == 0)
 					{
 						// Output columns are title, identifier, parent title and parent
 						// identifier, tab separated; top-level rows leave the last two empty so
 						// ds_AddNode adds them as roots.
-						orderFile.WriteLine(strText + "\t" + strId.ToString() + "\t" + "" + "\t" + "");
+						outFile.WriteLine(strText + "\t" + strId + "\t" + "" + "\t" + "");
 					}
 					else
 					{
-						orderFile.WriteLine( strText 
+						outFile.WriteLine( strText 
 							+ "\t" 
-							+ strId.ToString() 
+							+ strId 
 							+ "\t" 
-							+ sArrParent[j-1] 
+							+ sArrTitle[j-1] 
 							+ "\t" 
-							+ sArrText[j-1]);
+							+ sArrId[j-1]);
 					}
 				}
 		
 			
 				sr.Close();
-				orderFile.Close();
-				fsInput.Close();
+				outFile.Close();
+				fsOutput.Close();
 
 
 			}
@@ -434,7 +434,7 @@ namespace DocuShareLib
 			finally
 			{
 				if (sr != null) sr.Close();
-				if (orderFile != null) orderFile.Close();
+				if (outFile != null) outFile.Close();
 			}
 		}
 
@@ -554,7 +554,7 @@ namespace DocuShareLib
 					sArr = s.Split('\t');
 					// Every non-empty line needs at least four columns, or the index throws and
 					// the catch stops loading the remaining lines.
-					if (!sArr[0].Equals("")) this.ds_AddNode(sArr[0], sArr[1].ToString(), sArr[2].ToString(), sArr[3].ToString());
+					if (!sArr[0].Equals("")) this.ds_AddNode(sArr[0], sArr[1], sArr[2], sArr[3]);
 				}
 				sr.Close();
 				fsInput.Close();
