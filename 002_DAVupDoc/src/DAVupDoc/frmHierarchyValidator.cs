@@ -316,8 +316,7 @@ namespace DAVupDoc
 
                 dataGrid1.CurrentRowIndex = i;
 
-                bool b = this.ValidateHierarchyRow();
-                if (!b)
+                if (!this.ValidateHierarchyRow())
                     break;
             }
             return;
@@ -378,26 +377,26 @@ namespace DAVupDoc
             TreeNode nFoundTest = null;
 
             // Get values from hierarchy record
-            string rowFields = "";
-            string rowTag = "";
+            string rowId = "";
+            string rowFileName = "";
 
             c.RowNumber = dataGrid1.CurrentRowIndex;
             dataGrid1.CurrentCell = c;
             Console.WriteLine(dataGrid1[c]);
-            rowFields = dataGrid1[c.RowNumber, 0].ToString();
-            rowTag = dataGrid1[c.RowNumber, 1].ToString();
+            rowId = dataGrid1[c.RowNumber, 0].ToString();
+            rowFileName = dataGrid1[c.RowNumber, 1].ToString();
 
             // get the levels to validate										
-            string strSubCollection = dataGrid1[c.RowNumber, 2].ToString();
-            string strLevel1 = dataGrid1[c.RowNumber, 3].ToString();
-            string strLevel2 = dataGrid1[c.RowNumber, 4].ToString();
-            string strLevel3 = dataGrid1[c.RowNumber, 5].ToString();
-            string strLevel4 = dataGrid1[c.RowNumber, 6].ToString();
+            string strLevel1 = dataGrid1[c.RowNumber, 2].ToString();
+            string strLevel2 = dataGrid1[c.RowNumber, 3].ToString();
+            string strLevel3 = dataGrid1[c.RowNumber, 4].ToString();
+            string strLevel4 = dataGrid1[c.RowNumber, 5].ToString();
+            string strLevel5 = dataGrid1[c.RowNumber, 6].ToString();
 
             c.ColumnNumber = 2;
             dataGrid1.CurrentCell = c;
 
-            if (strSubCollection.Equals("")) {
+            if (strLevel1.Equals("")) {
                 return true;
             }
 
@@ -407,7 +406,7 @@ namespace DAVupDoc
                 // With subcollections on, the first character of the level-1 value names the
                 // subcollection node; for example "Finance" is looked up as "F". That node is
                 // selected so the level-1 lookup searches only its children.
-                string strLevelSub = strSubCollection.Substring(0, 1);
+                string strLevelSub = strLevel1.Substring(0, 1);
                 nFound = dst.ds_getNodeByNodeTitle(strLevelSub, true);
                 if (nFound == null) {
                     Console.WriteLine("ERROR: Could not find subcollection node: " + strLevelSub + "\r\n", false);
@@ -420,21 +419,21 @@ namespace DAVupDoc
                 }
             }
 
-            // find strSubCollection in the children of the root and get its node
+            // find strLevel1 in the children of the root and get its node
 
-            if (strSubCollection.ToString().Equals("") == false) {
+            if (strLevel1.Equals("") == false) {
 
                 // Without subcollections, level 1 is searched across the whole tree instead of
                 // under a selected node.
                 if (this.bSubCollections) {
-                    nFoundL1 = dst.ds_getSelectedNodeChildNodeByTitle(strSubCollection, true);
+                    nFoundL1 = dst.ds_getSelectedNodeChildNodeByTitle(strLevel1, true);
                 }
                 else {
-                    nFoundL1 = dst.ds_getNodeByNodeTitle(strSubCollection, true);
+                    nFoundL1 = dst.ds_getNodeByNodeTitle(strLevel1, true);
                 }
 
                 if (nFoundL1 == null) {
-                    Console.WriteLine("ERROR: Could not find level 1 node: " + strSubCollection + "\r\n", false);
+                    Console.WriteLine("ERROR: Could not find level 1 node: " + strLevel1 + "\r\n", false);
                     return false;
                 }
                 nFoundTest = dst.ds_SelectNode(nFoundL1);
@@ -449,13 +448,13 @@ namespace DAVupDoc
             c.ColumnNumber = 3;
             dataGrid1.CurrentCell = c;
 
-            if (strLevel1.Equals("") == false) {
+            if (strLevel2.Equals("") == false) {
                 // Each deeper level is looked up among the children of the node selected one step
                 // above, so the selection order here must not change.
-                nFoundL2 = dst.ds_getSelectedNodeChildNodeByTitle(strLevel1, true);
+                nFoundL2 = dst.ds_getSelectedNodeChildNodeByTitle(strLevel2, true);
 
                 if (nFoundL2 == null) {
-                    Console.WriteLine("ERROR: Could not find level 2 node: " + strLevel1 + "\r\n", false);
+                    Console.WriteLine("ERROR: Could not find level 2 node: " + strLevel2 + "\r\n", false);
                     return false;
                 }
 
@@ -469,10 +468,10 @@ namespace DAVupDoc
             c.ColumnNumber = 4;
             dataGrid1.CurrentCell = c;
 
-            if (strLevel2.Equals("") == false) {
-                nFoundL3 = dst.ds_getSelectedNodeChildNodeByTitle(strLevel2, true);
+            if (strLevel3.Equals("") == false) {
+                nFoundL3 = dst.ds_getSelectedNodeChildNodeByTitle(strLevel3, true);
                 if (nFoundL3 == null) {
-                    Console.WriteLine("ERROR: Could not find level 3 node: " + strLevel2 + "\r\n", false);
+                    Console.WriteLine("ERROR: Could not find level 3 node: " + strLevel3 + "\r\n", false);
                     return false;
                 }
 
@@ -486,10 +485,10 @@ namespace DAVupDoc
             c.ColumnNumber = 5;
             dataGrid1.CurrentCell = c;
 
-            if (strLevel3.Equals("") == false) {
-                nFoundL4 = dst.ds_getSelectedNodeChildNodeByTitle(strLevel3, true);
+            if (strLevel4.Equals("") == false) {
+                nFoundL4 = dst.ds_getSelectedNodeChildNodeByTitle(strLevel4, true);
                 if (nFoundL4 == null) {
-                    Console.WriteLine("ERROR: Could not find level 4 node: " + strLevel3 + "\r\n", false);
+                    Console.WriteLine("ERROR: Could not find level 4 node: " + strLevel4 + "\r\n", false);
                     return false;
                 }
 
@@ -505,10 +504,10 @@ namespace DAVupDoc
             c.ColumnNumber = 6;
             dataGrid1.CurrentCell = c;
 
-            if (strLevel4.Equals("") == false) {
-                nFoundL5 = dst.ds_getSelectedNodeChildNodeByTitle(strLevel4, true);
+            if (strLevel5.Equals("") == false) {
+                nFoundL5 = dst.ds_getSelectedNodeChildNodeByTitle(strLevel5, true);
                 if (nFoundL5 == null) {
-                    Console.WriteLine("ERROR: Could not find level 5 node: " + strLevel4 + "\r\n", false);
+                    Console.WriteLine("ERROR: Could not find level 5 node: " + strLevel5 + "\r\n", false);
                     return false;
                 }
 
