@@ -635,9 +635,9 @@ namespace DAVupDoc
 			{
 				p.Start();
 			}
-			catch (Exception exe)
+			catch (Exception ex)
 			{
-				MessageBox.Show(exe.Message);
+				MessageBox.Show(ex.Message);
 			}
 
 		}
@@ -969,7 +969,7 @@ namespace DAVupDoc
 			string[] df;
 			string Q1;
 			bool bQuotedFields = false;
-			CSVToDataTableClass x = null;
+			CSVToDataTableClass csv = null;
             int lineNumber = 0;
 			
 			if (!File.Exists(txtDataFile.Text))
@@ -985,11 +985,11 @@ namespace DAVupDoc
 				if (txtDataFile.Text.ToLower().Trim().EndsWith(".csv"))
 				{
 					bQuotedFields = true;
-					x = new CSVToDataTableClass();
+					csv = new CSVToDataTableClass();
 				}
                 if (bQuotedFields)
 				{
-					strData=x.ProcessCSV_String(sr.ReadLine() ?? "");
+					strData=csv.ProcessCSV_String(sr.ReadLine() ?? "");
 				}
 				else
 				{
@@ -1006,7 +1006,7 @@ namespace DAVupDoc
 				{
 					if (bQuotedFields)
 					{
-						strData=x.ProcessCSV_String(sr.ReadLine());
+						strData=csv.ProcessCSV_String(sr.ReadLine());
 					}
 					else
 					{
@@ -1086,7 +1086,7 @@ namespace DAVupDoc
 			{
 				sr.Close();
 			}
-			x=null;
+			csv=null;
 		}
 		private void LoadHierarchyTree()
 		{
@@ -1112,7 +1112,7 @@ namespace DAVupDoc
 			
 			Q1 = "insert into [Configuration] ([Property], [Value]) values ('DataFile', ?);";
 			cmd.CommandText = Q1;
-			cmd.Parameters[0].Value=f.pDataFile.ToString();
+			cmd.Parameters[0].Value=f.pDataFile;
 			cmd.ExecuteNonQuery();
 			
 			Q1 = "insert into [Configuration] ([Property], [Value]) values ('Expiration', ?);";
@@ -1165,7 +1165,7 @@ namespace DAVupDoc
             iMaxVersions = f.pCIM_MaxVersions;
             Q1 = "insert into [Configuration] ([Property], [Value]) values ('MaxVersions', ?);";
             cmd.CommandText = Q1;
-            cmd.Parameters[0].Value = (iMaxVersions).ToString();
+            cmd.Parameters[0].Value = iMaxVersions.ToString();
             cmd.ExecuteNonQuery();
 
 			Q1 = "insert into [Configuration] ([Property], [Value]) values ('FileBy1', ?);";
@@ -1587,7 +1587,7 @@ namespace DAVupDoc
                         // cmbFilesLoad holds the renamed temp copy for each index. Deletion is
                         // limited to paths inside the temp directory so an original file path is
                         // never deleted.
-                        if ((curTempFile.StartsWith(strTempDirectory.ToString()))
+                        if ((curTempFile.StartsWith(strTempDirectory))
                             && File.Exists(curTempFile))
                         {
                             File.Delete(curTempFile);
@@ -1636,10 +1636,10 @@ namespace DAVupDoc
             String sHierarchy = "";
 
             // Build file of files to scan
-            String fatTimestamp = DateTime.Now.Month.ToString() + "-" + DateTime.Now.Day.ToString() + "-" + DateTime.Now.Date.Year.ToString() + "-" + DateTime.Now.Hour.ToString() + "-" + DateTime.Now.Minute.ToString() + "-" + DateTime.Now.Second.ToString() + "-" + DateTime.Now.Millisecond.ToString();
+            String fileTimestamp = DateTime.Now.Month.ToString() + "-" + DateTime.Now.Day.ToString() + "-" + DateTime.Now.Date.Year.ToString() + "-" + DateTime.Now.Hour.ToString() + "-" + DateTime.Now.Minute.ToString() + "-" + DateTime.Now.Second.ToString() + "-" + DateTime.Now.Millisecond.ToString();
             // The timestamp, down to milliseconds, keeps XML and zip names distinct between runs.
             // Example: data.csv at 3-5-2021 14:07:09.12 gives data_3-5-2021-14-7-9-12.
-            String tempXmlFile = Path.GetFileNameWithoutExtension(txtDataFile.Text) + "_" + fatTimestamp;
+            String tempXmlFile = Path.GetFileNameWithoutExtension(txtDataFile.Text) + "_" + fileTimestamp;
             String tempXmlFileFullPath = strTempDirectory + Path.DirectorySeparatorChar + tempXmlFile + ".xml";
             String zipFile = tempXmlFile + ".zip";
             // The temp directory is wiped before each package so the zip contains only this run's
@@ -1665,8 +1665,8 @@ namespace DAVupDoc
             {
                 Directory.CreateDirectory(strTempDirectory);
             }
-            FileStream x = new FileStream(tempXmlFileFullPath,FileMode.Create,FileAccess.Write,FileShare.Read);
-            StreamWriter ciScript = new StreamWriter(x);
+            FileStream ciStream = new FileStream(tempXmlFileFullPath,FileMode.Create,FileAccess.Write,FileShare.Read);
+            StreamWriter ciScript = new StreamWriter(ciStream);
             ciScript.WriteLine("<?xml version='1.0'?>");
             ciScript.WriteLine("<BULK_TRANSACTION>");
             ciScript.WriteLine("  <CUSTOMER>" + sProducerName + "</CUSTOMER>");
@@ -1678,7 +1678,7 @@ namespace DAVupDoc
             ciScript.WriteLine("    <BATCH_ID>RalraVio_CI_" + System.DateTime.Now.Ticks.ToString() + "</BATCH_ID>");
             ciScript.WriteLine("    <LOAD>");
             ciScript.Flush();
-            x.Flush();
+            ciStream.Flush();
 
             for (int i = 0; i < cmbFilesDSX.Items.Count; i++)
             {
@@ -1715,7 +1715,7 @@ namespace DAVupDoc
                     
                     this.WriteCIMFileInfo(ciScript, con, cmd, cmbFilesDSX.Items[i].ToString(), i, sHierarchy, sPermissionType, sCustomPermissionType);
                     ciScript.Flush();
-                    x.Flush();
+                    ciStream.Flush();
                 }
                 else
                 {
@@ -1727,9 +1727,9 @@ namespace DAVupDoc
             ciScript.WriteLine("  </BATCH>");
             ciScript.WriteLine("</BULK_TRANSACTION>");
             ciScript.Close();
-            x.Close();
+            ciStream.Close();
             ciScript = null;
-            x = null;
+            ciStream = null;
             
             try
             {
@@ -2213,8 +2213,8 @@ namespace DAVupDoc
             sw.WriteLine("let loadRoot = \"c" + sMainCollectionId + "\"");
             Q0 = "select [Value] from [Configuration] where [Property]='DefaultCollectionId';";
             mc.CommandText = Q0;
-            sMainCollectionId = mc.ExecuteScalar().ToString();
-            sw.WriteLine("let DefaultDir = \"c" + sMainCollectionId + "\"");
+            String sDefaultCollectionId = mc.ExecuteScalar().ToString();
+            sw.WriteLine("let DefaultDir = \"c" + sDefaultCollectionId + "\"");
             sw.WriteLine("cd \"%loadRoot%\"");
             mc.Parameters.Clear();
             mc.Parameters.AddWithValue("@fn", fn);
@@ -3177,7 +3177,6 @@ namespace DAVupDoc
             }
 			
 			String loadFileName = "";
-			loadFileName = "";
             if (!fileName.Equals(newLoadFileName))
             {
                 newLoadFileName = CleanupFileName(newLoadFileName, ext);
@@ -3262,7 +3261,7 @@ namespace DAVupDoc
         private void CreateLogDirectory()
         {
             String value = txtDataFile.Text.Substring(0, txtDataFile.Text.LastIndexOf(Path.DirectorySeparatorChar));
-            Directory.SetCurrentDirectory(value.ToString());
+            Directory.SetCurrentDirectory(value);
             if (!Directory.Exists("logs"))
             {
                 SetStatusMessage("Creating logs directory...");
@@ -3276,7 +3275,7 @@ namespace DAVupDoc
             {
                 Directory.CreateDirectory(value);
             }
-            Directory.SetCurrentDirectory(value.ToString());
+            Directory.SetCurrentDirectory(value);
             if (!Directory.Exists("logs"))
             {
                 SetStatusMessage("Creating logs directory...");
@@ -3290,7 +3289,7 @@ namespace DAVupDoc
             String ev;
             String fn;
             String sf;
-            String temp2;
+            String sv;
             String dfld;
             String curField;
 			cmd.CommandType = CommandType.Text;
@@ -3314,7 +3313,7 @@ namespace DAVupDoc
                 fn = dr.GetString(0);
                 sf = dr.GetString(1);
                 ev = dr.GetString(2);
-                temp2 = dr.GetString(3);
+                sv = dr.GetString(3);
 
                 // Each {NAME} token is replaced in turn. DATE, TIME, MONTH, DAY, YEAR and USERNAME
                 // are built in; any other name is read as a data column of the same file. Example:
@@ -3424,7 +3423,6 @@ namespace DAVupDoc
                 bad = rMatch.Groups[1].Value;
                 retValue = retValue.Replace(bad, "");
             }
-            r = null;
             r = new Regex(@"([\.]+)");                     // More than one period
             for (Match rMatch = r.Match(retValue); rMatch.Success; rMatch = rMatch.NextMatch())
             {
@@ -3642,10 +3640,8 @@ namespace DAVupDoc
 			
 				SetStatusMessage("Updating Expression Values...");
 				// Repeated until UpdateExpressions finds no unexpanded rows.
-				bool tmp = UpdateExpressions(con,cmd);
-				while (tmp)
+				while (UpdateExpressions(con,cmd))
 				{
-					tmp=UpdateExpressions(con,cmd);
 				}
 
 				SetStatusMessage("");
@@ -3764,10 +3760,8 @@ namespace DAVupDoc
                 ResetHierarchyTable(con, cmd);
 
                 SetStatusMessage("Updating Expression Values...");
-                bool tmp = UpdateExpressions(con, cmd);
-                while (tmp)
+                while (UpdateExpressions(con, cmd))
                 {
-                    tmp = UpdateExpressions(con, cmd);
                 }
 
                 SetStatusMessage("");
@@ -4272,7 +4266,7 @@ namespace DAVupDoc
 					{
 						if (bSubCollections && sSubCollectionNode != null)
                         {
-							sw.WriteLine("cd " + sSubCollectionNode.ToString());
+							sw.WriteLine("cd " + sSubCollectionNode);
                         }
 						sw.WriteLine("mkdir \"" + EscapeScriptValue(sFileBy1) + "\"");
 						sw.WriteLine("cd %DSHandle%");
@@ -4281,7 +4275,7 @@ namespace DAVupDoc
 					{
 						if (sNode1 != null)
 						{
-							sw.WriteLine("cd " + sNode1.ToString());
+							sw.WriteLine("cd " + sNode1);
 						}
 						sw.WriteLine("mkdir \"" + EscapeScriptValue(sFileBy2) + "\"");
 						sw.WriteLine("cd %DSHandle%");
@@ -4290,7 +4284,7 @@ namespace DAVupDoc
 					{
 						if (sNode2 != null)
 						{
-							sw.WriteLine("cd " + sNode2.ToString());
+							sw.WriteLine("cd " + sNode2);
 						}
 						sw.WriteLine("mkdir \"" + EscapeScriptValue(sFileBy3) + "\"");
 						sw.WriteLine("cd %DSHandle%");
@@ -4299,7 +4293,7 @@ namespace DAVupDoc
 					{
 						if (sNode3 != null)
 						{
-							sw.WriteLine("cd " + sNode3.ToString());
+							sw.WriteLine("cd " + sNode3);
 						}
 						sw.WriteLine("mkdir \"" + EscapeScriptValue(sFileBy4) + "\"");
 						sw.WriteLine("cd %DSHandle%");
@@ -4308,7 +4302,7 @@ namespace DAVupDoc
 					{
 						if (sNode4 != null)
 						{
-							sw.WriteLine("cd " + sNode4.ToString());
+							sw.WriteLine("cd " + sNode4);
 						}
 						sw.WriteLine("mkdir \"" + EscapeScriptValue(sFileBy5) + "\"");
 						sw.WriteLine("cd %DSHandle%");
