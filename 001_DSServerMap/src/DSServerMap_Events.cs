@@ -73,8 +73,8 @@ namespace DSServerMap {
                     if(m_ConnectionPoint != null) {
                         int count = m_aEventSinkHelpers.Count;
                         for(int i = 0; i < count; i++) {
-                            var obj1 = (_IServerEvents_SinkHelper)m_aEventSinkHelpers[i];
-                            m_ConnectionPoint.Unadvise(obj1.m_dwCookie);
+                            var sink = (_IServerEvents_SinkHelper)m_aEventSinkHelpers[i];
+                            m_ConnectionPoint.Unadvise(sink.m_dwCookie);
                         }
                         Marshal.ReleaseComObject(m_ConnectionPoint);
                     }

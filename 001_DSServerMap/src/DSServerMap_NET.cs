@@ -80,12 +80,10 @@ namespace DSServerMap {
         /// point. It rebuilds both the connection point and the sink list.
         /// </summary>
         private void Init() {
-            IConnectionPoint pPoint = null;
-            Guid tmp_g = new Guid(new byte[] {21, 241, 203, 235, 117, 77, 211, 17, 191, 153, 0, 0, 134, 19, 158, 111});
+            Guid eventsGuid = typeof(_IServerEvents).GUID;
             // The Guid selects the outgoing event interface. If the container does not expose it,
             // the call fails here and no sink is advised.
-            m_ConnectionPointContainer.FindConnectionPoint(ref tmp_g, out pPoint);
-            m_ConnectionPoint = (IConnectionPoint)pPoint;
+            m_ConnectionPointContainer.FindConnectionPoint(ref eventsGuid, out m_ConnectionPoint);
             m_aEventSinkHelpers = new ArrayList();
         }
 
@@ -96,17 +94,15 @@ namespace DSServerMap {
                 lock(this) {
                     if(m_ConnectionPoint == null)
                         Init();
-                    _IServerEvents_SinkHelper obj1 = new _IServerEvents_SinkHelper();
-                    int dwCookie = 0;
+                    _IServerEvents_SinkHelper sink = new _IServerEvents_SinkHelper();
                     // Advise runs before the delegate is assigned. A Connect callback that arrives
                     // in between hits the null check in the sink and is dropped.
-                    m_ConnectionPoint.Advise(obj1, out dwCookie);
-                    obj1.m_dwCookie = dwCookie;
-                    obj1.m_ConnectDelegate = value;
+                    m_ConnectionPoint.Advise(sink, out sink.m_dwCookie);
+                    sink.m_ConnectDelegate = value;
                     // Each add creates a separate sink and cookie, even for a handler that is
                     // already subscribed. Adding the same handler twice means it is called twice
                     // per event.
-                    m_aEventSinkHelpers.Add(obj1);
+                    m_aEventSinkHelpers.Add(sink);
                 }
             }
             remove {
@@ -117,12 +113,12 @@ namespace DSServerMap {
                         return;
                     int count = m_aEventSinkHelpers.Count;
                     for(int i = 0; i < count; i++) {
-                        var obj1 = (_IServerEvents_SinkHelper)m_aEventSinkHelpers[i];
+                        var sink = (_IServerEvents_SinkHelper)m_aEventSinkHelpers[i];
                         // Delegate equality (same target and method) finds the first matching
                         // sink. One remove undoes only one add.
-                        if(obj1.m_ConnectDelegate != null && obj1.m_ConnectDelegate.Equals(value)) {
+                        if(sink.m_ConnectDelegate != null && sink.m_ConnectDelegate.Equals(value)) {
                             m_aEventSinkHelpers.RemoveAt(i);
-                            m_ConnectionPoint.Unadvise(obj1.m_dwCookie);
+                            m_ConnectionPoint.Unadvise(sink.m_dwCookie);
                             // count is the size before RemoveAt, so 1 means the sink just removed
                             // was the last one across all five events. The connection point is
                             // then released and the next add calls Init again.
@@ -148,12 +144,10 @@ namespace DSServerMap {
                 lock(this) {
                     if(m_ConnectionPoint == null)
                         Init();
-                    _IServerEvents_SinkHelper obj1 = new _IServerEvents_SinkHelper();
-                    int dwCookie = 0;
-                    m_ConnectionPoint.Advise(obj1, out dwCookie);
-                    obj1.m_dwCookie = dwCookie;
-                    obj1.m_ConnectCompleteDelegate = value;
-                    m_aEventSinkHelpers.Add(obj1);
+                    _IServerEvents_SinkHelper sink = new _IServerEvents_SinkHelper();
+                    m_ConnectionPoint.Advise(sink, out sink.m_dwCookie);
+                    sink.m_ConnectCompleteDelegate = value;
+                    m_aEventSinkHelpers.Add(sink);
                 }
             }
             remove {
@@ -162,10 +156,10 @@ namespace DSServerMap {
                         return;
                     int count = m_aEventSinkHelpers.Count;
                     for(int i = 0; i < count; i++) {
-                        var obj1 = (_IServerEvents_SinkHelper)m_aEventSinkHelpers[i];
-                        if(obj1.m_ConnectCompleteDelegate != null && obj1.m_ConnectCompleteDelegate.Equals(value)) {
+                        var sink = (_IServerEvents_SinkHelper)m_aEventSinkHelpers[i];
+                        if(sink.m_ConnectCompleteDelegate != null && sink.m_ConnectCompleteDelegate.Equals(value)) {
                             m_aEventSinkHelpers.RemoveAt(i);
-                            m_ConnectionPoint.Unadvise(obj1.m_dwCookie);
+                            m_ConnectionPoint.Unadvise(sink.m_dwCookie);
                             if(count <= 1) {
                                 Marshal.ReleaseComObject(m_ConnectionPoint);
                                 m_ConnectionPoint = null;
@@ -186,12 +180,10 @@ namespace DSServerMap {
                 lock(this) {
                     if(m_ConnectionPoint == null)
                         Init();
-                    _IServerEvents_SinkHelper obj1 = new _IServerEvents_SinkHelper();
-                    int dwCookie = 0;
-                    m_ConnectionPoint.Advise(obj1, out dwCookie);
-                    obj1.m_dwCookie = dwCookie;
-                    obj1.m_SendDelegate = value;
-                    m_aEventSinkHelpers.Add(obj1);
+                    _IServerEvents_SinkHelper sink = new _IServerEvents_SinkHelper();
+                    m_ConnectionPoint.Advise(sink, out sink.m_dwCookie);
+                    sink.m_SendDelegate = value;
+                    m_aEventSinkHelpers.Add(sink);
                 }
             }
             remove {
@@ -200,10 +192,10 @@ namespace DSServerMap {
                         return;
                     int count = m_aEventSinkHelpers.Count;
                     for(int i = 0; i < count; i++) {
-                        var obj1 = (_IServerEvents_SinkHelper)m_aEventSinkHelpers[i];
-                        if(obj1.m_SendDelegate != null && obj1.m_SendDelegate.Equals(value)) {
+                        var sink = (_IServerEvents_SinkHelper)m_aEventSinkHelpers[i];
+                        if(sink.m_SendDelegate != null && sink.m_SendDelegate.Equals(value)) {
                             m_aEventSinkHelpers.RemoveAt(i);
-                            m_ConnectionPoint.Unadvise(obj1.m_dwCookie);
+                            m_ConnectionPoint.Unadvise(sink.m_dwCookie);
                             if(count <= 1) {
                                 Marshal.ReleaseComObject(m_ConnectionPoint);
                                 m_ConnectionPoint = null;
@@ -224,12 +216,10 @@ namespace DSServerMap {
                 lock(this) {
                     if(m_ConnectionPoint == null)
                         Init();
-                    _IServerEvents_SinkHelper obj1 = new _IServerEvents_SinkHelper();
-                    int dwCookie = 0;
-                    m_ConnectionPoint.Advise(obj1, out dwCookie);
-                    obj1.m_dwCookie = dwCookie;
-                    obj1.m_ReceiveDelegate = value;
-                    m_aEventSinkHelpers.Add(obj1);
+                    _IServerEvents_SinkHelper sink = new _IServerEvents_SinkHelper();
+                    m_ConnectionPoint.Advise(sink, out sink.m_dwCookie);
+                    sink.m_ReceiveDelegate = value;
+                    m_aEventSinkHelpers.Add(sink);
                 }
             }
             remove {
@@ -238,10 +228,10 @@ namespace DSServerMap {
                         return;
                     int count = m_aEventSinkHelpers.Count;
                     for(int i = 0; i < count; i++) {
-                        var obj1 = (_IServerEvents_SinkHelper)m_aEventSinkHelpers[i];
-                        if(obj1.m_ReceiveDelegate != null && obj1.m_ReceiveDelegate.Equals(value)) {
+                        var sink = (_IServerEvents_SinkHelper)m_aEventSinkHelpers[i];
+                        if(sink.m_ReceiveDelegate != null && sink.m_ReceiveDelegate.Equals(value)) {
                             m_aEventSinkHelpers.RemoveAt(i);
-                            m_ConnectionPoint.Unadvise(obj1.m_dwCookie);
+                            m_ConnectionPoint.Unadvise(sink.m_dwCookie);
                             if(count <= 1) {
                                 Marshal.ReleaseComObject(m_ConnectionPoint);
                                 m_ConnectionPoint = null;
@@ -262,12 +252,10 @@ namespace DSServerMap {
                 lock(this) {
                     if(m_ConnectionPoint == null)
                         Init();
-                    _IServerEvents_SinkHelper obj1 = new _IServerEvents_SinkHelper();
-                    int dwCookie = 0;
-                    m_ConnectionPoint.Advise(obj1, out dwCookie);
-                    obj1.m_dwCookie = dwCookie;
-                    obj1.m_CloseDelegate = value;
-                    m_aEventSinkHelpers.Add(obj1);
+                    _IServerEvents_SinkHelper sink = new _IServerEvents_SinkHelper();
+                    m_ConnectionPoint.Advise(sink, out sink.m_dwCookie);
+                    sink.m_CloseDelegate = value;
+                    m_aEventSinkHelpers.Add(sink);
                 }
             }
             remove {
@@ -276,10 +264,10 @@ namespace DSServerMap {
                         return;
                     int count = m_aEventSinkHelpers.Count;
                     for(int i = 0; i < count; i++) {
-                        var obj1 = (_IServerEvents_SinkHelper)m_aEventSinkHelpers[i];
-                        if(obj1.m_CloseDelegate != null && obj1.m_CloseDelegate.Equals(value)) {
+                        var sink = (_IServerEvents_SinkHelper)m_aEventSinkHelpers[i];
+                        if(sink.m_CloseDelegate != null && sink.m_CloseDelegate.Equals(value)) {
                             m_aEventSinkHelpers.RemoveAt(i);
-                            m_ConnectionPoint.Unadvise(obj1.m_dwCookie);
+                            m_ConnectionPoint.Unadvise(sink.m_dwCookie);
                             if(count <= 1) {
                                 Marshal.ReleaseComObject(m_ConnectionPoint);
                                 m_ConnectionPoint = null;
