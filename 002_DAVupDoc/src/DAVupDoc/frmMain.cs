@@ -1381,9 +1381,7 @@ namespace DAVupDoc
 		private void GenerateDSX(OdbcConnection con, OdbcCommand cmd)
 		{
 			string Q1="";
-			String tempPath = Path.GetTempPath();
 			object fp;
-			String tmp = "";
 			for (int i=0;i<cmbFilesDSX.Items.Count;i++)
 			{
 				String tempDSXFile = GetTempDSXFile(i, cmbFilesDSX.Items[i].ToString());
@@ -1407,7 +1405,6 @@ namespace DAVupDoc
 				{
 					fp=cmbFilesDSX.Items[i];
 				}
-				tmp = fp.ToString();
 				
 				if (File.Exists(cmbFilesDSX.Items[i].ToString()))
 				{					
@@ -1629,7 +1626,6 @@ namespace DAVupDoc
         private void ProcessCIM(OdbcConnection con, OdbcCommand cmd)
         {
             string Q1 = "";
-            String tempPath = Path.GetTempPath();
             loadCIMConfiguration(txtTemplateFile.Text);
 
             object fp;
@@ -1698,7 +1694,6 @@ namespace DAVupDoc
                 {
                     fp = cmbFilesDSX.Items[i];
                 }
-                String tmp = fp.ToString();
                 if (File.Exists(cmbFilesDSX.Items[i].ToString()))
                 {
                     Console.WriteLine(cmbFilesDSX.Items[i]);
@@ -1735,7 +1730,7 @@ namespace DAVupDoc
             {
                 // The zip is first built with a .tmp suffix and renamed only inside the target
                 // folder. This way the intake service never sees a partly written .zip.
-                CFProcess testZip = new CFProcess(strTempDirectory, strTempDirectory + Path.DirectorySeparatorChar + zipFile + ".tmp", "*.*", true);
+                new CFProcess(strTempDirectory, strTempDirectory + Path.DirectorySeparatorChar + zipFile + ".tmp", "*.*", true);
                 if (File.Exists(sContentIntakeTargetDirectory + Path.DirectorySeparatorChar + zipFile))
                 {
                     File.Delete(sContentIntakeTargetDirectory + Path.DirectorySeparatorChar + zipFile);
